@@ -11,6 +11,12 @@ public interface IKeyEventHandler
     /// </summary>
     void HandleKeyDown(KeyEvent e);
 
+    /// <summary>
+    /// Number of the key-down about to be handled; the handler passes it back to
+    /// KeyboardHook.TryBeginHold so a hold starts only if nothing was typed since.
+    /// </summary>
+    void NoteSeq(long seq);
+
     // Optional long-press on the submit key: when a snippet is pending and the user
     // holds the submit key, force-send the layout-corrected text as a snippet.
     // Implementors that don't support it just return false / no-op.

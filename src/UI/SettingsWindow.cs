@@ -85,7 +85,7 @@ public sealed class SettingsWindow : Window
         nav.Children.Add(themeFooter);
         nav.Children.Add(new ScrollViewer { VerticalScrollBarVisibility = ScrollBarVisibility.Auto, Content = _sidebar });
         Border sideChrome = new() { BorderThickness = new Thickness(0, 0, 1, 0), Child = nav };
-        sideChrome.SetResourceReference(Border.BackgroundProperty, "SidebarFill");
+        sideChrome.SetResourceReference(Border.BackgroundProperty, "SidebarBg");
         sideChrome.SetResourceReference(Border.BorderBrushProperty, "Separator");
         _sidebar.Margin = new Thickness(0, 12, 0, 12);
         Grid.SetColumn(sideChrome, 0);
@@ -935,6 +935,9 @@ public sealed class SettingsWindow : Window
     private FrameworkElement ModelRow(Voice.SpeechModel model)
     {
         bool installed = model.IsInstalled();
+        // The default model (VoiceModel) serves "Auto"; its note gets the accent colour and it has
+        // no "make default" button.
+        bool active = Voice.ModelCatalog.Active().Id == model.Id;
         // Only one download runs at a time, so this row counts as downloading only when the
         // downloader's current id is this model's.
         bool downloading = Voice.ModelDownloader.Shared.DownloadingId == model.Id;
@@ -944,9 +947,11 @@ public sealed class SettingsWindow : Window
         {
             Text = installed
                 ? $"{model.Note}  ·  {model.DiskSize() / 1024 / 1024} МБ  ·  {L10n.T("voice.installed")}"
+                  + (active ? "  ·  " + L10n.T("voice.active") : "")
                 : model.Note + "  ·  " + model.SizeText + (downloading ? "  ·  " + L10n.T("voice.downloading") : ""),
             Style = (Style)FindResource("RowSubText")
         };
+        if (active) note.Foreground = (Brush)FindResource("Accent");
 
         ProgressBar bar = new() { Height = 4, Margin = new Thickness(0, 6, 0, 0), Visibility = Visibility.Collapsed };
 
@@ -983,6 +988,14 @@ public sealed class SettingsWindow : Window
         }
         else
         {
+            if (!active)
+            {
+                // Models run side by side, so nothing is unloaded: the next "Auto" dictation
+                // simply picks the new default.
+                Button use = new() { Content = L10n.T("voice.use"), Style = (Style)FindResource("SoftButton") };
+                use.Click += (_, _) => { _s.VoiceModel = model.Id; Show(SettingsSection.Voice); };
+                actions.Children.Add(use);
+            }
             Button delete = new() { Content = L10n.T("voice.delete"), Style = (Style)FindResource("SoftButton"), Margin = new Thickness(8, 0, 0, 0) };
             delete.Click += (_, _) =>
             {

@@ -13,11 +13,25 @@ public static class ThemeManager
 {
     public static bool IsDark { get; private set; }
 
+    /// <summary>"auto" follows Windows; "light" and "dark" are the user's own choice.</summary>
+    public static string Mode => Core.AppSettings.Shared.Theme;
+
+    /// <summary>Raised after the theme was re-applied, so open windows can redraw what they paint.</summary>
+    public static event Action? Changed;
+
+    /// <summary>Stores the mode, re-applies the theme and raises Changed.</summary>
+    public static void SetMode(string mode)
+    {
+        Core.AppSettings.Shared.Theme = mode;
+        Core.AppSettings.Shared.Flush();
+        Apply();
+    }
+
     public static void Apply()
     {
         // Set before the resource check, so it still follows the OS when no Application is
         // running.
-        IsDark = !SystemUsesLightTheme();
+        IsDark = Mode switch { "dark" => true, "light" => false, _ => !SystemUsesLightTheme() };
         var r = Application.Current?.Resources;
         if (r is null)
             return;
@@ -64,6 +78,7 @@ public static class ThemeManager
             Set(r, "ChipBg", "#EFEFF1");
             Set(r, "SwitchOff", "#D6D6DA");
         }
+        Changed?.Invoke();
     }
 
     private static void Set(ResourceDictionary r, string key, string hex)

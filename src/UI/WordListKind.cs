@@ -1,0 +1,4 @@
+namespace Tyrypyry.UI;
+
+/// <summary>The four word lists of the Exceptions page, each kept by ExceptionStore.</summary>
+public enum WordListKind { Ignored, ForceSwap, Abbreviations, Learned }
