@@ -178,4 +178,15 @@ public static class Win32
         }
         finally { CloseHandle(proc); }
     }
+
+    /// <summary>Asks a window to change its input language to the layout in lParam.</summary>
+    public const uint WM_INPUTLANGCHANGEREQUEST = 0x0050;
+
+    /// <summary>The installed keyboard layouts; with nBuff 0 it returns only their count.</summary>
+    [DllImport("user32.dll")]
+    public static extern int GetKeyboardLayoutList(int nBuff, [Out] IntPtr[]? list);
+
+    [DllImport("user32.dll", SetLastError = true)]
+    [return: MarshalAs(UnmanagedType.Bool)]
+    public static extern bool PostMessage(IntPtr hWnd, uint msg, IntPtr wParam, IntPtr lParam);
 }

@@ -55,5 +55,5 @@ public sealed record TranslationModel(string From, string To, string Repo)
     /// <summary>
     /// Always resolves from the main branch, so the files follow whatever that branch holds.
     /// </summary>
-    public string Url(string file) => $"https://huggingface.co/{Repo}/resolve/main/{file}";
+    public string Url(string file) => $"{Core.ModelHost.BaseUrl}/{Repo}/resolve/main/{file}";
 }

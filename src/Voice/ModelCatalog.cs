@@ -47,7 +47,7 @@ public sealed record SpeechModel(string Id, string Engine, string DisplayName, s
     public bool IsInstalled() => Files.All(f => File.Exists(FilePath(f)));
 
     public string DownloadUrl(string file) =>
-        $"https://huggingface.co/{Repo}/resolve/{Revision}/{(RemoteDir.Length > 0 ? RemoteDir + "/" : "")}{file}";
+        $"{Core.ModelHost.BaseUrl}/{Repo}/resolve/{Revision}/{(RemoteDir.Length > 0 ? RemoteDir + "/" : "")}{file}";
 
     /// <summary>
     /// Sums the sizes of all files under Dir, including subfolders, so extra files count too. A
