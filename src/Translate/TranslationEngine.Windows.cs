@@ -80,6 +80,10 @@ public sealed class TranslationEngine : ITranslateService, IDisposable
         }
     }
 
+    /// Для шва Engine.Translate: нет модели или перевода — "", как обещает ITranslateService.
+    async Task<string> ITranslateService.TranslateAsync(string text, string from, string to) =>
+        await TranslateAsync(text, from, to) ?? "";
+
     /// Переводит моделью из конкретной папки, а не по языковой паре.
     /// Та же очередь семафора, что у TranslateAsync.
     public string? TranslateInDir(string modelDir, string text)

@@ -19,5 +19,7 @@ public static class TestEnv
             Directory.CreateDirectory(p);
             Environment.SetEnvironmentVariable(name, p);
         }
+        // No download may reach the real model host; LocalServer points this at itself.
+        Environment.SetEnvironmentVariable("TYRYPYRY_MODEL_HOST", "http://127.0.0.1:9");
     }
 }
