@@ -6,7 +6,6 @@
  * place only when every file has arrived. Failure or cancellation deletes the ".part" folders and
  * returns false; LastCancelled tells the two cases apart. One download runs at a time.
  */
-using System.Net.Http;
 using Tyrypyry.Core;
 using Tyrypyry.Voice;
 
@@ -16,8 +15,6 @@ namespace Tyrypyry.Translate;
 /// прогрессом и отменой, удаление.
 public static class TranslationModels
 {
-    private static readonly HttpClient Http = new() { Timeout = TimeSpan.FromMinutes(30) };
-
     private static CancellationTokenSource? _cts;
 
     /// Папка моделей перевода — «translate» рядом с папкой моделей распознавания (создаётся по
@@ -88,14 +85,14 @@ public static class TranslationModels
             // Сначала размеры всех файлов — один общий прогресс на весь пакет
             var sizes = new long[files.Length];
             long total = 0;
-            for (var i = 0; i < files.Length; i++) total += sizes[i] = await ContentLengthAsync(files[i].Url, token);
+            for (var i = 0; i < files.Length; i++) total += sizes[i] = await ModelDownloader.ContentLengthAsync(files[i].Url, token);
             if (total <= 0) total = 1;
 
             long done = 0;
             for (var i = 0; i < files.Length; i++)
             {
                 long fileDone = 0;
-                await DownloadFileAsync(files[i].Url, files[i].Dest,
+                await ModelDownloader.DownloadFileAsync(files[i].Url, files[i].Dest,
                     read => { fileDone = read; Report(Math.Clamp((double)(done + read) / total, 0, 1)); }, token);
                 done += fileDone > 0 ? fileDone : sizes[i];
                 Report(Math.Clamp((double)done / total, 0, 1));
@@ -135,35 +132,6 @@ public static class TranslationModels
     {
         foreach (var m in All)
             try { if (Directory.Exists(m.Dir + ".part")) Directory.Delete(m.Dir + ".part", true); } catch { }
-    }
-
-    /// <summary>Content-Length from a HEAD request; any failure gives 0.</summary>
-    private static async Task<long> ContentLengthAsync(string url, CancellationToken token)
-    {
-        try
-        {
-            using var req = new HttpRequestMessage(HttpMethod.Head, url);
-            using var resp = await Http.SendAsync(req, HttpCompletionOption.ResponseHeadersRead, token);
-            return resp.IsSuccessStatusCode ? Math.Max(0, resp.Content.Headers.ContentLength ?? 0) : 0;
-        }
-        catch { return 0; }
-    }
-
-    /// <summary>Streams one file to disk, passing the running byte count to onRead.</summary>
-    private static async Task DownloadFileAsync(string url, string dest, Action<long> onRead, CancellationToken token)
-    {
-        using var resp = await Http.GetAsync(url, HttpCompletionOption.ResponseHeadersRead, token);
-        resp.EnsureSuccessStatusCode();
-        await using var src = await resp.Content.ReadAsStreamAsync(token);
-        await using var dst = File.Create(dest);
-        var buffer = new byte[65536];
-        long read = 0;
-        int n;
-        while ((n = await src.ReadAsync(buffer, token)) > 0)
-        {
-            await dst.WriteAsync(buffer.AsMemory(0, n), token);
-            onRead(read += n);
-        }
     }
 
     /// <summary>Cancels the running download; when nothing is running it does nothing.</summary>

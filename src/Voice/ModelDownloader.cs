@@ -156,7 +156,7 @@ public sealed class ModelDownloader
     /// Asks only for headers; a network error, a non-success status or a missing Content-Length all
     /// give 0.
     /// </summary>
-    private static async Task<long> ContentLengthAsync(string url, CancellationToken token)
+    internal static async Task<long> ContentLengthAsync(string url, CancellationToken token)
     {
         try
         {
@@ -167,7 +167,7 @@ public sealed class ModelDownloader
         catch { return 0; }
     }
 
-    private static async Task DownloadFileAsync(string url, string dest,
+    internal static async Task DownloadFileAsync(string url, string dest,
         Action<long> onRead, CancellationToken token)
     {
         // ResponseHeadersRead lets the body stream in 64 KiB chunks instead of being buffered
