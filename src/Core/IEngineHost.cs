@@ -12,6 +12,13 @@ public interface IEngineHost
     void Type(string text);
     /// <summary>Presses and releases one key with these modifiers (Enter, Ctrl+Enter…).</summary>
     void PressKey(int vk, ModMask mods);
+    /// <summary>
+    /// Sends key-ups for these modifiers the user holds, so the replacement's Backspace is not
+    /// Ctrl+Backspace while a Ctrl+Enter waits (1.0.24).
+    /// </summary>
+    void ReleaseModifiers(ModMask mods) { }
+    /// <summary>Presses the modifiers let go by ReleaseModifiers again, as the user still holds them.</summary>
+    void RestoreModifiers(ModMask mods) { }
     /// <summary>Is the foreground window's keyboard layout Cyrillic?</summary>
     bool LayoutIsCyrillic();
     /// <summary>Switches the foreground window's layout to Russian or English.</summary>
