@@ -58,6 +58,7 @@ public sealed class Banner : Window
         Background = Brushes.Transparent;
         ShowInTaskbar = false;
         Topmost = true;
+        ShowActivated = false;  // a toast never takes the focus from the text being typed
         ResizeMode = ResizeMode.NoResize;
         SizeToContent = SizeToContent.Height;
         Width = BannerWidth;
