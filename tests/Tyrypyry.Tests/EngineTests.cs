@@ -61,12 +61,14 @@ public sealed class EngineTests
     }
 
     [Theory]
-    [InlineData("ет ", "привет ")]
-    [InlineData("tn ", "привет ")]
-    public void LiveFixConvertsBeginningAndRepairsOldLayoutTail(string rest, string expected)
+    [InlineData("ghbd", "Прив", "ет ", "Привет ")]
+    [InlineData("ghbd", "Прив", "tn ", "Привет ")]
+    [InlineData("GHbd", "ПРив", "ет ", "Привет ")]
+    [InlineData("GHbd", "ПРив", "tn ", "Привет ")]
+    public void LiveFixConvertsBeginningAndRepairsOldLayoutTail(string start, string live, string rest, string expected)
     {
         AppSettings.Shared.LiveFixEnabled = true;
-        Assert.Equal("прив", Type("ghbd"));
+        Assert.Equal(live, Type(start));
         Assert.True(_h.Cyrillic);
         Assert.Equal(expected, Type(rest));
     }
@@ -76,10 +78,12 @@ public sealed class EngineTests
     [InlineData("off", "ghbdtn ", "ghbdtn ")]
     [InlineData("soft", "f ghbdtn ", "f привет ")]
     [InlineData("dev", "ghbdtn ", "ghbdtn ")]
+    [InlineData("own", "lf\n", "lf\n")]
+    [InlineData("own", "!test ", "!test ")]
     public void ExceptionsLeaveWordsAlone(string rule, string keys, string expected)
     {
         var ex = ExceptionStore.Shared;
-        _h.Exe = rule == "dev" ? "code.exe" : "chat.exe";
+        _h.Exe = rule switch { "dev" => "code.exe", "own" => Path.GetFileName(Environment.ProcessPath!), _ => "chat.exe" };
         if (rule == "ignored") ex.AddIgnored("ghbdtn");
         if (rule is "off" or "soft") ex.SetAppMode("chat.exe", rule);
         AppSettings.Shared.DeveloperMode = rule == "dev";
