@@ -135,8 +135,11 @@ public sealed class WindowsHost : IEngineHost
 
     public void PlaySound(string name, double volume, byte[] ownSound) => Voice.Sounds.PlayNamed(name, volume, ownSound);
 
+    /// <summary>A banner that asks (only "a model is needed" does) offers its action and "not now", which just closes it.</summary>
     public void ShowBanner(string title, string body, string? actionTitle = null, Action? action = null) =>
-        Banner.Show(title, body, actions: actionTitle != null && action != null ? [new Banner.Action(actionTitle, true, action)] : null);
+        Banner.Show(title, body, actions: actionTitle != null && action != null
+            ? [new Banner.Action(actionTitle, true, action), new Banner.Action(L10n.T("voice.needModelLater"), false, () => { })]
+            : null);
 
     /// <summary>The text pattern of the focused control; null for a password field or a control without one.</summary>
     private static TextPattern? FocusedText()

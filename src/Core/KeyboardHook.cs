@@ -509,12 +509,11 @@ public sealed class KeyboardHook : IDisposable
 
         // ---- горячая клавиша диктовки --------------------------------
         if (s.VoiceEnabled && s.VoiceHotkeyMode == "key" &&
-            vk == s.VoiceHotkeyKeyCode && s.VoiceHotkeyModifiers != ModMask.None &&
-            mods == s.VoiceHotkeyModifiers)
+            vk == s.VoiceHotkeyKeyCode && mods == s.VoiceHotkeyModifiers)
         {
-            // Hotkeys need an exact, non-empty modifier match: with Ctrl+Shift set, Ctrl+Alt+Shift
-            // on that key matches none. Checks run voice, translate, switch, so a key bound to two
-            // fires only the first.
+            // Hotkeys need an exact modifier match (non-empty but for a lone dictation key, which
+            // the picker allows): with Ctrl+Shift set, Ctrl+Alt+Shift on that key matches none.
+            // Checks run voice, translate, switch, so a key bound to two fires only the first.
             if (s.VoiceHoldMode == "toggle")
             {
                 long now = Stopwatch.GetTimestamp();

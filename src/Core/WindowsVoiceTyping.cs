@@ -48,7 +48,10 @@ public static class WindowsVoiceTyping
     /// <summary>The speech packs this program has removed.</summary>
     public static string[] RemovedPacks() => AppSettings.Shared.Raw.GetStringArray(RemovedKey);
 
-    /// <summary>Removes every installed Language.Speech capability (administrator rights; a reboot finishes it).</summary>
+    /// <summary>
+    /// Removes every installed Language.Speech capability (administrator rights; a reboot finishes
+    /// it). Waits for PowerShell, minutes at times: call it off the UI thread, which runs the hook.
+    /// </summary>
     public static string? RemoveSpeechPacks()
     {
         if (!OperatingSystem.IsWindows()) return "Windows only";

@@ -864,14 +864,14 @@ public sealed class SettingsWindow : Window
         // Read once per build. When any packs were already removed, their count replaces the
         // default row label.
         string[] removed = Core.WindowsVoiceTyping.RemovedPacks();
-        Button removePacks = Button(L10n.T("winvoice.remove"), () =>
+        Button removePacks = Button(L10n.T("winvoice.remove"), async () =>
         {
             // Removal asks for confirmation first. A null error means success; otherwise the error
             // text goes into the failure message. The page is rebuilt afterwards so the row label
             // picks up the new count.
             if (MessageBox.Show(L10n.T("winvoice.removeConfirmSub"), L10n.T("winvoice.removeConfirm"),
                 MessageBoxButton.OKCancel, MessageBoxImage.Warning) != MessageBoxResult.OK) return;
-            string? error = Core.WindowsVoiceTyping.RemoveSpeechPacks();
+            string? error = await Task.Run(() => Core.WindowsVoiceTyping.RemoveSpeechPacks());
             MessageBox.Show(error == null ? L10n.T("winvoice.removeDone") : string.Format(L10n.T("winvoice.removeFail"), error),
                 "Тыры-пыры", MessageBoxButton.OK, error == null ? MessageBoxImage.Information : MessageBoxImage.Error);
             Show(SettingsSection.Voice);

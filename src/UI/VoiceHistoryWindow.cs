@@ -95,6 +95,8 @@ public sealed class VoiceHistoryWindow : Window
 
         WindowTweaks.SuppressAltMenu(this);
         SourceInitialized += (_, _) => ApplyOpacity(opacity);
+        // Entries that aged past the retention since the last phrase are dropped before they show.
+        VoiceHistory.Shared.ApplyRetention();
         Refresh();
         ShowRecording();
         // Both events come from the recognition and storage threads.

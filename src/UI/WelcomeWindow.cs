@@ -81,7 +81,8 @@ public sealed class WelcomeWindow : Window
         // Progress arrives from the download's thread; the bar is looked up again on the UI thread.
         Action<double> onProgress = p => Dispatcher.BeginInvoke(() => { if (_bar != null) _bar.Value = p * 100; });
         ModelDownloader.Shared.ProgressChanged += onProgress;
-        Closed += (_, _) => ModelDownloader.Shared.ProgressChanged -= onProgress;
+        // The hotkeys picked here are written to disk as the window closes, as the settings do.
+        Closed += (_, _) => { ModelDownloader.Shared.ProgressChanged -= onProgress; AppSettings.Shared.Flush(); };
     }
 
     private ProgressBar? _bar;
