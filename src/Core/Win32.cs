@@ -189,4 +189,11 @@ public static class Win32
     [DllImport("user32.dll", SetLastError = true)]
     [return: MarshalAs(UnmanagedType.Bool)]
     public static extern bool PostMessage(IntPtr hWnd, uint msg, IntPtr wParam, IntPtr lParam);
+
+    public delegate void WinEventProc(IntPtr hook, uint evt, IntPtr hwnd, int idObject, int idChild, uint thread, uint time);
+
+    public const uint EVENT_SYSTEM_FOREGROUND = 0x0003;
+
+    [DllImport("user32.dll")]
+    public static extern IntPtr SetWinEventHook(uint evtMin, uint evtMax, IntPtr hmod, WinEventProc proc, uint pid, uint thread, uint flags);
 }
