@@ -71,7 +71,7 @@ public static class Win32
     public const int WH_KEYBOARD_LL = 13;
     public const int WH_MOUSE_LL = 14;
     public const int HC_ACTION = 0;
-    public const int WM_KEYDOWN = 0x0100, WM_KEYUP = 0x0101, WM_SYSKEYDOWN = 0x0104, WM_SYSKEYUP = 0x0105;
+    public const int WM_KEYUP = 0x0101, WM_SYSKEYUP = 0x0105;
     public const int WM_LBUTTONDOWN = 0x0201, WM_RBUTTONDOWN = 0x0204, WM_MBUTTONDOWN = 0x0207;
     public const int RBUTTONUP = 0x0205;
     public const int TokenElevation = 20;
