@@ -2,7 +2,8 @@
  * STAND-IN for the sherpa-onnx offline recogniser (NuGet org.k2fsa.sherpa.onnx), which no registry
  * here serves. It holds only the members SpeechEngine calls. Like the real recogniser it refuses to
  * load when a model file named in the config is missing; a loaded one recognises nothing, so every
- * stream's Result.Text is "". On Windows the real package takes its place.
+ * stream's Result.Text is "". Where the package can be restored, a PackageReference to it replaces
+ * the ProjectReference to this folder in src/Tyrypyry.csproj.
  */
 namespace SherpaOnnx;
 
