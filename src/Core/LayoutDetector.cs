@@ -208,7 +208,7 @@ public static class LayoutDetector
         var ex = ExceptionStore.Shared;
         return (ru ? LayoutData.Shared.WordsRu : LayoutData.Shared.WordsEn).Contains(w)
                || (ru && (ExtraWords.RuExtra.Contains(w) || ExtraWords.DefaultKeep.Contains(w)))
-               || ex.IsIgnored(w) || ex.IsLearned(w) || (o.KeepAbbreviations && IsAbbreviation(w, o))
+               || ex.IsIgnored(w) || ex.IsLearned(w) || (o.KeepAbbreviations && ex.IsAbbreviation(w))
                || ex.IsDerivative(w, false, o.KeepAbbreviations);
     }
 

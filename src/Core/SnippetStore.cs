@@ -54,18 +54,17 @@ public sealed class SnippetStore
     }
 
     /// <summary>
-    /// The pair whose trigger is this word as typed, or the same keys in the other layout, in any
-    /// case: «!еуые» and «!TEST» find «!test», «n/l/» finds «т.д.», «ЗюЫю» finds «p.s.».
+    /// The expansion of the trigger that is this word as typed, or the same keys in the other
+    /// layout, in any case: «!еуые» and «!TEST» find «!test», «n/l/» finds «т.д.», «ЗюЫю» finds «p.s.».
     /// </summary>
-    public (string Trigger, string Expansion)? Find(string typed)
+    public string? Find(string typed)
     {
         if (typed.Length == 0) return null;
         lock (_gate)
         {
             if (_pairs.Count == 0) return null;
             foreach (var probe in new[] { typed, Keymap.Convert(typed, true), Keymap.Convert(typed, false) })
-                if (_pairs.TryGetValue(probe, out var exp))
-                    return (_pairs.Keys.First(k => string.Equals(k, probe, StringComparison.OrdinalIgnoreCase)), exp);
+                if (_pairs.TryGetValue(probe, out var exp)) return exp;
         }
         return null;
     }

@@ -140,7 +140,6 @@ public sealed class WordListWindow : Window
             default: ExceptionStore.Shared.AddLearned(word); break;
         }
         _add.Clear();
-        Refresh();
     }
 
     private void DeleteSelected()
@@ -155,7 +154,6 @@ public sealed class WordListWindow : Window
                 default: ExceptionStore.Shared.RemoveLearned(word); break;
             }
         }
-        Refresh();
     }
 
     /// <summary>

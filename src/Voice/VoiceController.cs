@@ -200,16 +200,8 @@ public sealed class VoiceController : IVoiceService
         _ => "auto"
     };
 
-    /// <summary>The LANGID of the foreground window's layout; 0 when it cannot be read.</summary>
-    private static int LayoutLanguageId()
-    {
-        try
-        {
-            uint thread = Win32.GetWindowThreadProcessId(Win32.GetForegroundWindow(), out _);
-            return (int)((long)Win32.GetKeyboardLayout(thread) & 0xFFFF);
-        }
-        catch (Exception ex) when (ex is DllNotFoundException or EntryPointNotFoundException) { return 0; }
-    }
+    /// <summary>The LANGID of the foreground window's layout; 0 outside Windows.</summary>
+    private static int LayoutLanguageId() => (int)((long)LayoutManager.ForegroundLayout() & 0xFFFF);
 
     // ---- текст ---------------------------------------------------------
 
