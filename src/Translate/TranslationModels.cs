@@ -131,7 +131,7 @@ public static class TranslationModels
     private static void Cleanup()
     {
         foreach (var m in All)
-            try { if (Directory.Exists(m.Dir + ".part")) Directory.Delete(m.Dir + ".part", true); } catch { }
+            ModelDownloader.TryCleanup(m.Dir + ".part");
     }
 
     /// <summary>Cancels the running download; when nothing is running it does nothing.</summary>

@@ -134,7 +134,7 @@ public sealed class ModelDownloader
         }
     }
 
-    private static void TryCleanup(string dir)
+    internal static void TryCleanup(string dir)
     {
         // Errors during cleanup are swallowed so that they never replace the false result the
         // caller gets.
