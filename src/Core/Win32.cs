@@ -1,5 +1,5 @@
 /*
- * The Win32 calls the program makes (user32, kernel32, advapi32) with their structures and
+ * The Win32 calls the program makes (user32, kernel32, advapi32, crypt32) with their structures and
  * constants, and three helpers over them: the keyboard state, the text a key gives in a layout
  * (ToUnicodeEx) and the executable path of a window's process. Nothing here is called on Linux.
  */
@@ -196,4 +196,30 @@ public static class Win32
 
     [DllImport("user32.dll")]
     public static extern IntPtr SetWinEventHook(uint evtMin, uint evtMax, IntPtr hmod, WinEventProc proc, uint pid, uint thread, uint flags);
+
+    /// <summary>Makes a window layered, so a constant alpha can make it translucent.</summary>
+    public const int GWL_EXSTYLE = -20, WS_EX_LAYERED = 0x80000;
+    public const uint LWA_ALPHA = 0x2;
+
+    [DllImport("user32.dll")]
+    public static extern int GetWindowLong(IntPtr hWnd, int index);
+
+    [DllImport("user32.dll")]
+    public static extern int SetWindowLong(IntPtr hWnd, int index, int value);
+
+    [DllImport("user32.dll")]
+    [return: MarshalAs(UnmanagedType.Bool)]
+    public static extern bool SetLayeredWindowAttributes(IntPtr hWnd, uint colorKey, byte alpha, uint flags);
+
+    /// <summary>DATA_BLOB of CryptProtectData / CryptUnprotectData (DPAPI).</summary>
+    [StructLayout(LayoutKind.Sequential)]
+    public struct Blob { public int Size; public IntPtr Data; }
+
+    [DllImport("crypt32.dll", SetLastError = true)]
+    public static extern bool CryptProtectData(ref Blob input, string? description, IntPtr entropy,
+        IntPtr reserved, IntPtr prompt, int flags, out Blob output);
+
+    [DllImport("crypt32.dll", SetLastError = true)]
+    public static extern bool CryptUnprotectData(ref Blob input, IntPtr description, IntPtr entropy,
+        IntPtr reserved, IntPtr prompt, int flags, out Blob output);
 }

@@ -1,5 +1,5 @@
 /*
- * The program's icons. The first commit ships no artwork, so the window icon is a blank
+ * The program's icons. The project ships no artwork, so the window icon is a blank
  * (fully transparent) 16×16 placeholder and the tray uses the stock application icon.
  */
 using System.Windows.Media;

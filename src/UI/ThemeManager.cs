@@ -31,7 +31,8 @@ public static class ThemeManager
     {
         // Set before the resource check, so it still follows the OS when no Application is
         // running.
-        IsDark = Mode switch { "dark" => true, "light" => false, _ => !SystemUsesLightTheme() };
+        IsDark = !SystemUsesLightTheme();
+        if (Mode is "dark" or "light") IsDark = Mode == "dark";
         var r = Application.Current?.Resources;
         if (r is null)
             return;

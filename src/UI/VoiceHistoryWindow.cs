@@ -6,7 +6,6 @@
  * when it opens (1.0.16). WPF windows with the system frame cannot be translucent by Opacity, so
  * the window is made a layered window with a constant alpha.
  */
-using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -162,24 +161,11 @@ public sealed class VoiceHistoryWindow : Window
         return button;
     }
 
-    private const int GWL_EXSTYLE = -20, WS_EX_LAYERED = 0x80000;
-    private const uint LWA_ALPHA = 0x2;
-
-    [DllImport("user32.dll")]
-    private static extern int GetWindowLong(IntPtr hWnd, int index);
-
-    [DllImport("user32.dll")]
-    private static extern int SetWindowLong(IntPtr hWnd, int index, int value);
-
-    [DllImport("user32.dll")]
-    [return: MarshalAs(UnmanagedType.Bool)]
-    private static extern bool SetLayeredWindowAttributes(IntPtr hWnd, uint colorKey, byte alpha, uint flags);
-
     private void ApplyOpacity(double opacity)
     {
         IntPtr hwnd = new WindowInteropHelper(this).Handle;
         if (hwnd == IntPtr.Zero) return;
-        SetWindowLong(hwnd, GWL_EXSTYLE, GetWindowLong(hwnd, GWL_EXSTYLE) | WS_EX_LAYERED);
-        SetLayeredWindowAttributes(hwnd, 0, (byte)Math.Round(opacity * 255), LWA_ALPHA);
+        Win32.SetWindowLong(hwnd, Win32.GWL_EXSTYLE, Win32.GetWindowLong(hwnd, Win32.GWL_EXSTYLE) | Win32.WS_EX_LAYERED);
+        Win32.SetLayeredWindowAttributes(hwnd, 0, (byte)Math.Round(opacity * 255), Win32.LWA_ALPHA);
     }
 }

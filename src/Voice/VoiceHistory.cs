@@ -109,27 +109,16 @@ public sealed class VoiceHistory
     private static byte[] Seal(byte[] data) => OperatingSystem.IsWindows() ? Dpapi(data, true) : data;
     private static byte[] Unseal(byte[] data) => OperatingSystem.IsWindows() ? Dpapi(data, false) : data;
 
-    [StructLayout(LayoutKind.Sequential)]
-    private struct Blob { public int Size; public IntPtr Data; }
-
-    [DllImport("crypt32.dll", SetLastError = true)]
-    private static extern bool CryptProtectData(ref Blob input, string? description, IntPtr entropy,
-        IntPtr reserved, IntPtr prompt, int flags, out Blob output);
-
-    [DllImport("crypt32.dll", SetLastError = true)]
-    private static extern bool CryptUnprotectData(ref Blob input, IntPtr description, IntPtr entropy,
-        IntPtr reserved, IntPtr prompt, int flags, out Blob output);
-
     /// <summary>CryptProtectData / CryptUnprotectData for the current user, without any UI (flag 1).</summary>
     private static byte[] Dpapi(byte[] data, bool protect)
     {
         var handle = GCHandle.Alloc(data, GCHandleType.Pinned);
         try
         {
-            var input = new Blob { Size = data.Length, Data = handle.AddrOfPinnedObject() };
+            var input = new Win32.Blob { Size = data.Length, Data = handle.AddrOfPinnedObject() };
             bool ok = protect
-                ? CryptProtectData(ref input, null, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero, 1, out var output)
-                : CryptUnprotectData(ref input, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero, 1, out output);
+                ? Win32.CryptProtectData(ref input, null, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero, 1, out var output)
+                : Win32.CryptUnprotectData(ref input, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero, 1, out output);
             if (!ok) throw new CryptographicException(Marshal.GetLastWin32Error());
             var result = new byte[output.Size];
             Marshal.Copy(output.Data, result, 0, output.Size);

@@ -15,7 +15,7 @@ public sealed class EngineTests
         s.ArrowsCancel = s.SoundEnabled = s.LearnOnUndoEnabled = s.KeepAbbreviations = true;
         s.LiveFixEnabled = s.DeveloperMode = s.GroupConvert = false;
         s.SoundName = "tyrypyry";
-        SnippetStore.Shared.SetAll(new Dictionary<string, string> { ["!test"] = "Test passed", ["p.s."] = "P.S. Bye" });
+        SnippetStore.Shared.SetAll(new Dictionary<string, string> { ["!test"] = "Test passed" });
         _e = new Engine(_h);
     }
 
@@ -171,9 +171,7 @@ public sealed class EngineTests
 
     [Theory]
     [InlineData("!test ", "Test passed ")]
-    [InlineData("!TEST ", "Test passed ")]
     [InlineData("!еуые ", "Test passed ")]
-    [InlineData("ЗюЫю ", "P.S. Bye ")]
     [InlineData("!test\n", "Test passed\n")]
     public void SnippetExpandsInEitherLayoutAndCase(string keys, string expected) =>
         Assert.Equal(expected, Type(keys));

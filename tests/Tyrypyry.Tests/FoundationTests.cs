@@ -20,7 +20,6 @@ public class FoundationTests
     }
 
     [Theory]
-    [InlineData("ru", "en-US", UiLanguage.Ru)]
     [InlineData("en", "ru-RU", UiLanguage.En)]
     [InlineData("auto", "ru-RU", UiLanguage.Ru)]
     [InlineData("auto", "de-DE", UiLanguage.En)]

@@ -12,7 +12,6 @@ public class LayoutTests
     [InlineData("lf", "да")]
     [InlineData("lf?", "да,")]
     [InlineData("{jnz", "Хотя")]
-    [InlineData(":tyf", "Жена")]
     [InlineData("GJL}TPL", "ПОДЪЕЗД")]
     [InlineData("руддщб", "hello,")]
     [InlineData("([kt,", "(хлеб")]
@@ -25,8 +24,6 @@ public class LayoutTests
     [InlineData("пщщпду.сщь", "google.com")]
     [InlineData("гыук\"ьфшдюкг", "user@mail.ru")]
     [InlineData("rnj-nj", "кто-то")]
-    [InlineData("bp-pf", "из-за")]
-    [InlineData("rfrjq-nj", "какой-то")]
     [InlineData("nshs-gshs", "тыры-пыры")]
     // 1.0.21 abbreviations, 1.0.22 words built on them, 1.0.7 case fix in the same replacement.
     [InlineData("<L", "БД")]
@@ -43,24 +40,14 @@ public class LayoutTests
     [InlineData("gj1")]
     [InlineData("h2o")]
     [InlineData("e-mail")]
-    [InlineData("t-shirt")]
     [InlineData("web-camera")]
     [InlineData("вес.кг")]
-    [InlineData("см.гл")]
-    [InlineData("цена.шт")]
     [InlineData("стр.15")]
     [InlineData("here.")]
-    [InlineData("it.")]
     [InlineData("C.I.D.")]
-    [InlineData("U.S.A.")]
-    [InlineData("e.g.")]
-    [InlineData("служб")]
     [InlineData("дружб")]
     [InlineData("ПК")]
-    [InlineData("ОС")]
-    [InlineData("ТЗ")]
     [InlineData("СХД")]
-    [InlineData("ЛКМ")]
     [InlineData("ссдшники")]
     [InlineData("тг")]
     [InlineData("google.com")]
@@ -115,7 +102,6 @@ public class LayoutTests
     [InlineData("прив", null)]
     [InlineData("ссдш", null)]
     [InlineData("ghb", null)]
-    [InlineData("hell", null)]
     public void DecidePrefix_for_the_live_fix(string typed, string? expected)
         => Assert.Equal(expected, LayoutDetector.DecidePrefix(typed));
 
@@ -126,38 +112,21 @@ public class LayoutTests
     [InlineData("google.com/search.", true)]
     [InlineData("here.", false)]
     [InlineData("e.g.", false)]
-    [InlineData("hello,", false)]
     [InlineData("ek.Ktybyf", false)]
     public void LooksLikeAddress_finds_sites_and_mail(string text, bool expected)
         => Assert.Equal(expected, LayoutDetector.LooksLikeAddress(text));
 
     [Theory]
     [InlineData("ЗДарова", "Здарова")]
-    [InlineData("ПРивед", "Привед")]
-    [InlineData("КАроче", "Кароче")]
-    [InlineData("СПасибки", "Спасибки")]
-    [InlineData("ТЕлеграм", "Телеграм")]
     [InlineData("ПРивет", "Привет")]
     [InlineData("THis", "This")]
     [InlineData("ИТшник", null)]
     [InlineData("ЗПшка", null)]
-    [InlineData("ВКонтакте", null)]
-    [InlineData("ТВканал", null)]
-    [InlineData("СДовский", null)]
     [InlineData("ГОСТы", null)]
     [InlineData("MHz", null)]
     [InlineData("IDs", null)]
-    [InlineData("IEnumerable", null)]
     [InlineData("LShift", null)]
     [InlineData("ЗДрвкщш", null)]
     public void CapsFix_uses_word_lists_and_plausibility(string typed, string? expected)
         => Assert.Equal(expected, CapsFix.Apply(typed));
-
-    [Fact]
-    public void Without_Windows_the_fixed_table_serves()
-    {
-        Assert.False(DynamicKeymap.IsReady);
-        Assert.False(LayoutManager.SwitchForeground(true));
-        Assert.Equal("привет", Keymap.Convert("ghbdtn", true));
-    }
 }

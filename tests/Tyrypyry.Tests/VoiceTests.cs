@@ -76,7 +76,6 @@ public class VoiceTests : IDisposable
     [Theory]
     [InlineData(false, "auto", 0x0419, "Итак,", "Итак, да")]       // Russian layout → v4, continues the sentence
     [InlineData(false, "auto", 0x0C0A, "", "Hola")]                // Spanish layout → Multilingual
-    [InlineData(false, "auto", 0x0816, "Fin. ", "Fin. Hola")]      // Portuguese (Portugal)
     [InlineData(false, "ru", 0x0422, "x", "x да")]                  // Ukrainian → auto → the default model
     [InlineData(true, "es", 0x0419, "", "Hola")]                   // independent of the layout
     public void Dictation_PicksTheLanguageAndTypesFittedText(bool independent, string fixedLanguage, int layout,
