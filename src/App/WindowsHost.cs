@@ -30,6 +30,9 @@ public sealed class WindowsHost : IEngineHost
     /// <summary>The running hook, set by App after both exist; holds do nothing without it.</summary>
     public KeyboardHook? Hook { get; set; }
 
+    /// <summary>The layout switched to since the hold began (Cyrillic or not); null when none was.</summary>
+    private bool? _switchedTo;
+
     public void Erase(int count)
     {
         List<Win32.INPUT> inputs = new();
@@ -90,7 +93,11 @@ public sealed class WindowsHost : IEngineHost
 
     public bool LayoutIsCyrillic() => LayoutManager.ForegroundIsCyrillic();
 
-    public void SwitchLayout(bool toCyrillic) => LayoutManager.SwitchForeground(toCyrillic);
+    public void SwitchLayout(bool toCyrillic)
+    {
+        _switchedTo = toCyrillic;
+        LayoutManager.SwitchForeground(toCyrillic);
+    }
 
     public string? TextBeforeCursor()
     {
@@ -129,9 +136,22 @@ public sealed class WindowsHost : IEngineHost
 
     public string ForegroundExe() => ForegroundApp.ExeName();
 
-    public bool TryBeginHold(long seq) => Hook?.TryBeginHold(seq) ?? false;
+    public bool TryBeginHold(long seq)
+    {
+        _switchedTo = null;
+        return Hook?.TryBeginHold(seq) ?? false;
+    }
 
-    public void ReleaseHold() => Hook?.ReleaseHold();
+    /// <summary>
+    /// The switch is a message the window handles in its own time: the held keys go out once its
+    /// layout is the one switched to (KeyboardHook waits up to 60 ms), so they come in the new layout.
+    /// </summary>
+    public void ReleaseHold()
+    {
+        bool? target = _switchedTo;
+        _switchedTo = null;
+        Hook?.ReleaseHold(target is { } cyrillic ? () => LayoutManager.ForegroundIsCyrillic() == cyrillic : null);
+    }
 
     public void PlaySound(string name, double volume, byte[] ownSound) => Voice.Sounds.PlayNamed(name, volume, ownSound);
 

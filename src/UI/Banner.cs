@@ -131,6 +131,8 @@ public sealed class Banner : Window
         BeginAnimation(Window.OpacityProperty, new System.Windows.Media.Animation.DoubleAnimation(0, 1, TimeSpan.FromMilliseconds(160)));
 
         // A zero or negative time leaves the banner up until it is clicked or an action is picked.
+        // So does a row of buttons: the user must have the time to pick one.
+        if (hasActions) return;
         if (autoDismissSeconds <= 0) return;
         _autoClose = new DispatcherTimer { Interval = TimeSpan.FromSeconds(autoDismissSeconds) };
         _autoClose.Tick += (_, _) => CloseNow();

@@ -14,6 +14,7 @@ public sealed class EngineTests
         s.AutoEnabled = s.FixTwoCapitals = s.TriggerSpace = s.TriggerEnter = s.TriggerTab = true;
         s.ArrowsCancel = s.SoundEnabled = s.LearnOnUndoEnabled = s.KeepAbbreviations = true;
         s.LiveFixEnabled = s.DeveloperMode = s.GroupConvert = false;
+        s.HotkeyModifiers = ModMask.Ctrl;
         s.SoundName = "tyrypyry";
         SnippetStore.Shared.SetAll(new Dictionary<string, string> { ["!test"] = "Test passed" });
         _e = new Engine(_h);
@@ -65,12 +66,25 @@ public sealed class EngineTests
     [InlineData("ghbd", "Прив", "tn ", "Привет ")]
     [InlineData("GHbd", "ПРив", "ет ", "Привет ")]
     [InlineData("GHbd", "ПРив", "tn ", "Привет ")]
+    [InlineData("пщщп", "goog", "le/com ", "google.com ")]   // the Russian dot key gives "/" in English
     public void LiveFixConvertsBeginningAndRepairsOldLayoutTail(string start, string live, string rest, string expected)
     {
         AppSettings.Shared.LiveFixEnabled = true;
         Assert.Equal(live, Type(start));
-        Assert.True(_h.Cyrillic);
+        Assert.Equal(live.HasCyrillic(), _h.Cyrillic);
         Assert.Equal(expected, Type(rest));
+    }
+
+    [Fact]
+    public void InjectedTextAndLongStringsAreNotSwitched()
+    {
+        AppSettings.Shared.LiveFixEnabled = true;
+        string injected = string.Concat(Enumerable.Repeat("ghbdtnvbh", 5));
+        foreach (char c in injected) _h.Press(_e, 0xE7, c.ToString());
+        Assert.Equal(injected + " ", Type(" "));
+        Assert.False(_h.Cyrillic);
+        // Past 40 characters the tail of a live fix is not repaired either.
+        Assert.Equal(injected + " прив" + injected + " ", Type("ghbd" + injected + " "));
     }
 
     [Theory]
@@ -80,10 +94,12 @@ public sealed class EngineTests
     [InlineData("dev", "ghbdtn ", "ghbdtn ")]
     [InlineData("own", "lf\n", "lf\n")]
     [InlineData("own", "!test ", "!test ")]
-    public void ExceptionsLeaveWordsAlone(string rule, string keys, string expected)
+    [InlineData("sandbox", "ghbdtn ", "Привет ")]
+    public void ExceptionsAndOwnWindowsLeaveWordsAlone(string rule, string keys, string expected)
     {
         var ex = ExceptionStore.Shared;
-        _h.Exe = rule switch { "dev" => "code.exe", "own" => Path.GetFileName(Environment.ProcessPath!), _ => "chat.exe" };
+        _h.Exe = rule switch { "dev" => "code.exe", "own" or "sandbox" => Path.GetFileName(Environment.ProcessPath!), _ => "chat.exe" };
+        _e.SandboxInFront = () => rule == "sandbox";
         if (rule == "ignored") ex.AddIgnored("ghbdtn");
         if (rule is "off" or "soft") ex.SetAppMode("chat.exe", rule);
         AppSettings.Shared.DeveloperMode = rule == "dev";
@@ -124,6 +140,18 @@ public sealed class EngineTests
         _h.Hotkey(_e);
         Assert.Equal(keys + selection, _h.Text.ToString());
         Assert.False(_h.Cyrillic);
+    }
+
+    [Fact]
+    public void HotkeyLetsGoOfHeldModifiersWhileItTypes()
+    {
+        AppSettings.Shared.AutoEnabled = false;
+        AppSettings.Shared.HotkeyModifiers = ModMask.Ctrl | ModMask.Shift;
+        Type("ghbdtn");
+        _h.Hotkey(_e);
+        Assert.Equal("привет", _h.Text.ToString());
+        Assert.Equal("up Shift, Ctrl", _h.Calls[0]);
+        Assert.Equal("down Shift, Ctrl", _h.Calls[^1]);
     }
 
     [Fact]
