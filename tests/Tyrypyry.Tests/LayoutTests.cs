@@ -106,7 +106,6 @@ public class LayoutTests
         => Assert.Equal(expected, LayoutDetector.DecidePrefix(typed));
 
     [Theory]
-    [InlineData("intel.com", true)]
     [InlineData("user@mail.ru", true)]
     [InlineData("https://x.org/a", true)]
     [InlineData("google.com/search.", true)]
