@@ -1,4 +1,4 @@
-namespace Tyrypyry.Core;
+namespace Tyrypyry.Core.Older;
 
 public static class CapsFix
 {

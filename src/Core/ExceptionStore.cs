@@ -69,6 +69,11 @@ public sealed class ExceptionStore
     /// writes never run while it is held.
     /// </summary>
     readonly object _gate = new();
+    /// <summary>
+    /// Serializes whole saves, snapshot and writes together, so a later snapshot is always written
+    /// after an earlier one and two saves never write the same file at once.
+    /// </summary>
+    readonly object _saveGate = new();
     readonly HashSet<string> _ignored, _forceSwap, _learned, _abbr;
     readonly Dictionary<string, string> _appModes;
     FileSystemWatcher? _watcher;
@@ -196,14 +201,15 @@ public sealed class ExceptionStore
         try
         {
             // Each set is cleared and refilled only if its file exists, so a deleted file leaves
-            // that list unchanged instead of emptying it. App modes are not reloaded, since they
-            // live in the settings store.
+            // that list unchanged instead of emptying it. The file is read before the set is
+            // cleared, so a file that is locked or unreadable also leaves its list as it was. App
+            // modes are not reloaded, since they live in the settings store.
             lock (_gate)
             {
-                if (File.Exists(IgnoredFile)) { _ignored.Clear(); _ignored.UnionWith(ReadWordFile(IgnoredFile)); }
-                if (File.Exists(ForceSwapFile)) { _forceSwap.Clear(); _forceSwap.UnionWith(ReadWordFile(ForceSwapFile)); }
-                if (File.Exists(LearnedFile)) { _learned.Clear(); _learned.UnionWith(ReadWordFile(LearnedFile)); }
-                if (File.Exists(AbbreviationsFile)) { _abbr.Clear(); _abbr.UnionWith(ReadWordFile(AbbreviationsFile)); }
+                if (File.Exists(IgnoredFile)) { var words = ReadWordFile(IgnoredFile); _ignored.Clear(); _ignored.UnionWith(words); }
+                if (File.Exists(ForceSwapFile)) { var words = ReadWordFile(ForceSwapFile); _forceSwap.Clear(); _forceSwap.UnionWith(words); }
+                if (File.Exists(LearnedFile)) { var words = ReadWordFile(LearnedFile); _learned.Clear(); _learned.UnionWith(words); }
+                if (File.Exists(AbbreviationsFile)) { var words = ReadWordFile(AbbreviationsFile); _abbr.Clear(); _abbr.UnionWith(words); }
             }
             Log.Write("исключения: списки перечитаны с диска");
             Changed?.Invoke();
@@ -368,28 +374,31 @@ public sealed class ExceptionStore
     {
         string[] ignored, force, learned, abbr;
         Dictionary<string, string> modes;
-        // Everything is copied under the lock and written after the lock is released. The files
-        // therefore reflect one consistent snapshot even if another mutation arrives during the
-        // writes.
-        lock (_gate)
+        lock (_saveGate)
         {
-            ignored = [.. _ignored.OrderBy(x => x, StringComparer.Ordinal)];
-            force = [.. _forceSwap.OrderBy(x => x, StringComparer.Ordinal)];
-            learned = [.. _learned.OrderBy(x => x, StringComparer.Ordinal)];
-            abbr = [.. _abbr.OrderBy(x => x, StringComparer.Ordinal)];
-            modes = new Dictionary<string, string>(_appModes);
-        }
+            // Everything is copied under the lock and written after the lock is released. The files
+            // therefore reflect one consistent snapshot even if another mutation arrives during the
+            // writes. That mutation's own save waits at _saveGate and writes after this one.
+            lock (_gate)
+            {
+                ignored = [.. _ignored.OrderBy(x => x, StringComparer.Ordinal)];
+                force = [.. _forceSwap.OrderBy(x => x, StringComparer.Ordinal)];
+                learned = [.. _learned.OrderBy(x => x, StringComparer.Ordinal)];
+                abbr = [.. _abbr.OrderBy(x => x, StringComparer.Ordinal)];
+                modes = new Dictionary<string, string>(_appModes);
+            }
 
-        // Stamped before the first write, so watcher events caused by these writes fall inside the
-        // 1500 ms skip window.
-        _ownWriteAt = DateTime.UtcNow;
-        WriteWordFile(IgnoredFile, ignored);
-        WriteWordFile(ForceSwapFile, force);
-        WriteWordFile(LearnedFile, learned);
-        WriteWordFile(AbbreviationsFile, abbr);
-        // Per-app modes are app preferences, not curated word lists — they stay in the settings store.
-        _d.Set(AppModesKey, modes);
-        _d.Save();
+            // Stamped before the first write, so watcher events caused by these writes fall inside the
+            // 1500 ms skip window.
+            _ownWriteAt = DateTime.UtcNow;
+            WriteWordFile(IgnoredFile, ignored);
+            WriteWordFile(ForceSwapFile, force);
+            WriteWordFile(LearnedFile, learned);
+            WriteWordFile(AbbreviationsFile, abbr);
+            // Per-app modes are app preferences, not curated word lists — they stay in the settings store.
+            _d.Set(AppModesKey, modes);
+            _d.Save();
+        }
         // Changed fires after every save, even when a file write failed, because WriteWordFile
         // only logs its errors.
         Changed?.Invoke();

@@ -3,7 +3,7 @@ using System.Collections.Concurrent;
 using System.Threading;
 using System.Windows;
 
-namespace Tyrypyry.Core;
+namespace Tyrypyry.Core.Older;
 
 // глобальный low-level хук клавиатуры и мыши
 // колбэк хука возвращает не 0, чтобы подавить клавишу; обработка идёт в одной очереди на отдельном потоке
@@ -44,6 +44,8 @@ public sealed class KeyboardHook : IDisposable
     private bool _otherKeyBetweenTaps;
     // состояние диктовки
     private bool _voiceActive;
+    // клавиша диктовки была подавлена при нажатии — подавить и её отпускание
+    private bool _voiceKeyEaten;
     // время последнего переключения диктовки, отсекает автоповтор
     private long _lastVoiceToggleTicks;
 
@@ -159,9 +161,11 @@ public sealed class KeyboardHook : IDisposable
         if (isUp)
         {
             // A key release counts only for the voice key in "key" mode. That release is
-            // suppressed even when dictation is not active, so the press and release stay paired.
-            if (settings.VoiceHotkeyMode == "key" && vk == settings.VoiceHotkeyKeyCode)
+            // suppressed even when dictation is not active, but only when its press was, so the
+            // press and release stay paired.
+            if (settings.VoiceHotkeyMode == "key" && vk == settings.VoiceHotkeyKeyCode && _voiceKeyEaten)
             {
+                _voiceKeyEaten = false;
                 // в режиме toggle отпускание ничего не делает
                 if (settings.VoiceHoldMode != "toggle" && _voiceActive)
                 {
@@ -217,6 +221,7 @@ public sealed class KeyboardHook : IDisposable
                 _voiceActive = true;
                 _queue.Add(_handler.HandleVoiceBegin);
             }
+            _voiceKeyEaten = true;
             return true;
         }
 

@@ -57,6 +57,11 @@ public sealed class KeyboardHook : IDisposable
     /// second begin.
     /// </summary>
     private bool _voiceActive;
+    /// <summary>
+    /// Set when the voice hotkey's key-down was swallowed, so only its matching key-up is
+    /// swallowed too; a voice key that went through to the application is released there.
+    /// </summary>
+    private bool _voiceKeyEaten;
     private long _lastVoiceToggleTicks;
 
     public KeyboardHook(IKeyEventHandler handler)
@@ -430,7 +435,12 @@ public sealed class KeyboardHook : IDisposable
         // When the setting is on, key-down 0x48 while GetAsyncKeyState reports 0x5B or 0x5C down
         // (high bit 0x8000) is swallowed before any other handling.
         if (vk == 0x48 && !isUp && AppSettings.Shared.WindowsVoiceTypingDisabled &&
-            ((Win32.GetAsyncKeyState(0x5B) | Win32.GetAsyncKeyState(0x5C)) & 0x8000) != 0) return (IntPtr)1;
+            ((Win32.GetAsyncKeyState(0x5B) | Win32.GetAsyncKeyState(0x5C)) & 0x8000) != 0)
+        {
+            // The key already has its number, so the host still learns it.
+            _queue.Add(() => _handler.NoteSeq(seq));
+            return (IntPtr)1;
+        }
 
         bool eat;
         try
@@ -470,10 +480,11 @@ public sealed class KeyboardHook : IDisposable
 
         if (isUp)
         {
-            // In key mode any key-up of the voice key is swallowed whatever the modifiers; in hold
-            // mode it also ends an active push-to-talk.
-            if (s.VoiceHotkeyMode == "key" && vk == s.VoiceHotkeyKeyCode)
+            // In key mode the key-up of the voice key is swallowed whatever the modifiers, when its
+            // key-down was; in hold mode it also ends an active push-to-talk.
+            if (s.VoiceHotkeyMode == "key" && vk == s.VoiceHotkeyKeyCode && _voiceKeyEaten)
             {
+                _voiceKeyEaten = false;
                 if (s.VoiceHoldMode != "toggle" && _voiceActive)
                 {
                     _voiceActive = false;
@@ -533,6 +544,7 @@ public sealed class KeyboardHook : IDisposable
                 _voiceActive = true;
                 Enqueue(_handler.HandleVoiceBegin);
             }
+            _voiceKeyEaten = true;
             return true;
         }
 

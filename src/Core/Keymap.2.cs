@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace Tyrypyry.Core;
+namespace Tyrypyry.Core.Older;
 
 // статическое ядро: перевод текста между латинской и кириллической раскладками, без состояния
 public static class Keymap

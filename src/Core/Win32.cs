@@ -76,7 +76,8 @@ public static class Win32
     public const int RBUTTONUP = 0x0205;
     public const int TokenElevation = 20;
 
-    public const uint INPUT_KEYBOARD = 1;
+    public const uint INPUT_MOUSE = 0, INPUT_KEYBOARD = 1;
+    public const uint MOUSEEVENTF_RIGHTUP = 0x0010;
     public const uint KEYEVENTF_EXTENDEDKEY = 0x1, KEYEVENTF_KEYUP = 0x2, KEYEVENTF_UNICODE = 0x4;
     public const uint PROCESS_QUERY_LIMITED_INFORMATION = 0x1000;
     public const uint TOKEN_QUERY = 0x0008;

@@ -20,6 +20,8 @@ public static class WordExceptionHook
 {
     private static IntPtr _hook = IntPtr.Zero;
     private static Win32.HookProc? _proc;
+    /// <summary>dwExtraInfo of a right-button release this hook sends again; Callback passes it on.</summary>
+    private const nuint ReplayMarker = 0x4B42524D; // "KBRM"
 
     public static bool IsRunning => _hook != IntPtr.Zero;
 
@@ -54,21 +56,41 @@ public static class WordExceptionHook
         if (nCode == 0 && (int)wParam == Win32.RBUTTONUP && ShouldHandle())
         {
             var info = Marshal.PtrToStructure<Win32.MSLLHOOKSTRUCT>(lParam);
-            // Resolve the word right here on the hook thread: UI Automation is
-            // non‑trivial in latency and may itself pump messages, so it must
-            // NOT be deferred to a later dispatcher item. Only the (quick) popup
-            // work is dispatched.
-            if (TryDetectWord(info.pt, out string? word, out Point screenPoint))
+            // Resolve the word on a pool thread, not here on the hook thread: UI Automation is
+            // non‑trivial in latency and may itself pump messages, and a low-level hook that
+            // answers late stalls all mouse input and is silently dropped by Windows. Nor on the
+            // dispatcher, whose thread must stay free to answer for the program's own windows.
+            // Only the (quick) popup work is dispatched; with no word under the cursor the
+            // release is sent again, marked, and the usual context menu opens.
+            if (info.dwExtraInfo != ReplayMarker)
             {
-                string w = word!;
-                Application.Current?.Dispatcher.BeginInvoke(() =>
-                    ExceptionPopup.Show(w, screenPoint));
+                ThreadPool.QueueUserWorkItem(_ =>
+                {
+                    if (TryDetectWord(info.pt, out string? word, out Point screenPoint))
+                    {
+                        string w = word!;
+                        Application.Current?.Dispatcher.BeginInvoke(() =>
+                            ExceptionPopup.Show(w, screenPoint));
+                    }
+                    else ReleaseAgain();
+                });
                 // A nonzero return stops the release from reaching the window, so its context menu
                 // never opens.
                 return (IntPtr)1;                          // swallow – no context menu
             }
         }
         return Win32.CallNextHookEx(_hook, nCode, wParam, lParam);
+    }
+
+    /// <summary>Sends the swallowed right-button release again, marked so Callback passes it on.</summary>
+    private static void ReleaseAgain()
+    {
+        var input = new Win32.INPUT
+        {
+            type = Win32.INPUT_MOUSE,
+            u = new Win32.INPUTUNION { mi = new Win32.MOUSEINPUT { dwFlags = Win32.MOUSEEVENTF_RIGHTUP, dwExtraInfo = ReplayMarker } },
+        };
+        Win32.SendInput(1, [input], Marshal.SizeOf<Win32.INPUT>());
     }
 
     // Gate: enabled, not suspended for any reason, and not hijacking the

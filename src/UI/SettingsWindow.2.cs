@@ -16,7 +16,7 @@ using Tyrypyry.Core;
 using Tyrypyry.Translate;
 using Tyrypyry.Voice;
 
-namespace Tyrypyry.UI;
+namespace Tyrypyry.UI.Older;
 
 /// <summary>Окно настроек, разделы слева.</summary>
 public sealed class SettingsWindow : Window

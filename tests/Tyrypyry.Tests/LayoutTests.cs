@@ -94,6 +94,26 @@ public class LayoutTests
         }
     }
 
+    [Fact]
+    public void User_lists_outlive_a_reload_while_a_file_is_locked()
+    {
+        var ex = ExceptionStore.Shared;
+        ex.AddIgnored("блокир");
+        try
+        {
+            using (new FileStream(ExceptionStore.IgnoredFile, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+                ex.ReloadFromDisk();
+            Assert.True(ex.IsIgnored("блокир"));
+            ex.AddLearned("vjkjrj");
+            Assert.Contains("блокир", File.ReadAllLines(ExceptionStore.IgnoredFile));
+        }
+        finally
+        {
+            ex.RemoveIgnored("блокир");
+            ex.RemoveLearned("vjkjrj");
+        }
+    }
+
     [Theory]
     [InlineData("ghbd", "прив")]
     [InlineData("рудд", "hell")]

@@ -105,6 +105,22 @@ public class VoiceTests : IDisposable
         Assert.Equal(expected, VoiceController.Fit(text, before));
 
     [Fact]
+    public void Hotkey_SwallowsTheVoiceKeyUpOnlyAfterItsDown()
+    {
+        var s = AppSettings.Shared;
+        (s.VoiceEnabled, s.VoiceHotkeyMode, s.VoiceHotkeyKeyCode, s.VoiceHotkeyModifiers) = (true, "key", Vk.OEM_3, ModMask.Ctrl);
+        using var hook = new KeyboardHook(new Engine(new FakeHost()));
+        var process = typeof(KeyboardHook).GetMethod("Process", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!;
+        bool Key(int vk, bool up) => (bool)process.Invoke(hook, [vk, 0u, up])!;
+        Assert.False(Key(Vk.OEM_3, true));     // ` typed alone went through, so its release does too
+        Key(Vk.LCONTROL, false);
+        Assert.True(Key(Vk.OEM_3, false));     // Ctrl+` starts dictation
+        Assert.True(Key(Vk.OEM_3, true));
+        Key(Vk.LCONTROL, true);
+        (s.VoiceHotkeyMode, s.VoiceHotkeyKeyCode, s.VoiceHotkeyModifiers) = ("modkey", Vk.RMENU, ModMask.Alt);
+    }
+
+    [Fact]
     public void Microphone_48kStereoBecomes16kMono()
     {
         var pcm = new byte[48000 * 4];   // 1 s of 16-bit stereo, left 0.5 and right 0
