@@ -100,12 +100,15 @@ public sealed class ExceptionPopup : Window
     void Display(Point screenPoint)
     {
         Rect work = SystemParameters.WorkArea;
+        // The point comes in physical pixels and Left/Top are in device-independent units, so it
+        // is divided by the display scale first (at 150 %, pixel 1500 is unit 1000).
+        DpiScale dpi = VisualTreeHelper.GetDpi(this);
         // Puts the popup 4 units right of the point, but no further right than 300 in from the
         // work area's right edge, matching the text's MaxWidth. For example, X 1900 on a work area
         // ending at 1920 gives min(1904, 1620) = 1620. Top is clamped the same way against 60 from
         // the bottom.
-        Left = Math.Min(screenPoint.X + 4, Math.Max(work.Left, work.Right - 300));
-        Top = Math.Min(screenPoint.Y + 4, Math.Max(work.Top, work.Bottom - 60));
+        Left = Math.Min(screenPoint.X / dpi.DpiScaleX + 4, Math.Max(work.Left, work.Right - 300));
+        Top = Math.Min(screenPoint.Y / dpi.DpiScaleY + 4, Math.Max(work.Top, work.Bottom - 60));
         Show();
         // Activate gives the popup focus, which Escape needs, and which Deactivated needs in order
         // to fire when the user clicks away.

@@ -77,7 +77,7 @@ public sealed class HotkeyPicker : ComboBox
                         return i;
                     break;
                 case Kind.Voice:
-                    if (p.Mode == _s.VoiceHotkeyMode && p.KeyCode == _s.VoiceHotkeyKeyCode) return i;
+                    if (p.Mode == _s.VoiceHotkeyMode && p.KeyCode == _s.VoiceHotkeyKeyCode && p.Mods == _s.VoiceHotkeyModifiers) return i;
                     break;
                 default:
                     if (p.KeyCode == _s.TranslateHotkeyKeyCode && p.Mods == _s.TranslateHotkeyModifiers) return i;

@@ -91,8 +91,9 @@ public sealed class SettingsWindow : Window
             (Application.Current as App)?.ForgetSettingsWindow();
         };
         // Language changes raised by the General section through L10n.NotifyLanguageChanged come
-        // back here and rebuild both panes.
+        // back here and rebuild both panes, until the window closes.
         L10n.LanguageChanged += OnLanguageChanged;
+        Closed += (_, _) => L10n.LanguageChanged -= OnLanguageChanged;
     }
 
     /// <summary>
