@@ -86,8 +86,9 @@ public sealed class GigaAmRecognizer : ISpeechRecognizer, IDisposable
         _run.AddRunConfigEntry("memory.enable_memory_arena_shrinkage", "cpu:0");
 
         _encoder = new InferenceSession(Path.Combine(dir, prefix + "_encoder.int8.onnx"), options);
-        // If the decoder fails to load, the encoder is disposed before rethrowing, because a
-        // throwing constructor returns no object whose Dispose could be called later.
+        // If the decoder fails to load, the encoder and the run options are disposed before
+        // rethrowing, because a throwing constructor returns no object whose Dispose could be
+        // called later.
         try
         {
             _advance = new InferenceSession(Path.Combine(dir, prefix + "_advance.onnx"), options);
@@ -95,74 +96,85 @@ public sealed class GigaAmRecognizer : ISpeechRecognizer, IDisposable
         catch
         {
             _encoder.Dispose();
+            _run.Dispose();
             throw;
         }
 
-        // Inputs are matched by element type and rank, not by name: the int64 input is the length,
-        // a rank-3 float input is the features, and a rank-2 float input is the language vector,
-        // whose second dimension gives the slot count.
-        string? featuresInput = null;
-        string? lengthInput = null;
-        string? languageInput = null;
-        foreach (var (name, meta) in _encoder.InputMetadata)
+        // A model whose inputs or outputs fail the checks below is rejected the same way: both
+        // sessions and the run options are disposed before rethrowing.
+        try
         {
-            if (meta.ElementType == typeof(long))
+            // Inputs are matched by element type and rank, not by name: the int64 input is the length,
+            // a rank-3 float input is the features, and a rank-2 float input is the language vector,
+            // whose second dimension gives the slot count.
+            string? featuresInput = null;
+            string? lengthInput = null;
+            string? languageInput = null;
+            foreach (var (name, meta) in _encoder.InputMetadata)
             {
-                lengthInput = name;
+                if (meta.ElementType == typeof(long))
+                {
+                    lengthInput = name;
+                }
+                else if (meta.ElementType == typeof(float) && meta.Dimensions.Length == 3)
+                {
+                    featuresInput = name;
+                }
+                else if (meta.ElementType == typeof(float) && meta.Dimensions.Length == 2)
+                {
+                    languageInput = name;
+                    _languageSlots = meta.Dimensions[1];
+                }
             }
-            else if (meta.ElementType == typeof(float) && meta.Dimensions.Length == 3)
-            {
-                featuresInput = name;
-            }
-            else if (meta.ElementType == typeof(float) && meta.Dimensions.Length == 2)
-            {
-                languageInput = name;
-                _languageSlots = meta.Dimensions[1];
-            }
-        }
-        // A build whose feature input is not float32 leaves featuresInput null and is rejected
-        // here.
-        if (featuresInput == null || lengthInput == null)
-            throw new InvalidDataException("энкодер GigaAM: не найдены входы признаков и длины (нужна float32-сборка)");
-        if (languageInput != null && _languageSlots <= 0)
-            throw new InvalidDataException("энкодер GigaAM: неизвестен размер вектора языка");
-        // This order (features, length, language) must match the order of the OrtValues built in
-        // TranscribeChunk.
-        _encoderInputs = languageInput == null
-            ? new[] { featuresInput, lengthInput }
-            : new[] { featuresInput, lengthInput, languageInput };
+            // A build whose feature input is not float32 leaves featuresInput null and is rejected
+            // here.
+            if (featuresInput == null || lengthInput == null)
+                throw new InvalidDataException("энкодер GigaAM: не найдены входы признаков и длины (нужна float32-сборка)");
+            if (languageInput != null && _languageSlots <= 0)
+                throw new InvalidDataException("энкодер GigaAM: неизвестен размер вектора языка");
+            // This order (features, length, language) must match the order of the OrtValues built in
+            // TranscribeChunk.
+            _encoderInputs = languageInput == null
+                ? new[] { featuresInput, lengthInput }
+                : new[] { featuresInput, lengthInput, languageInput };
 
-        string? lengthOutput = null;
-        string? projectionOutput = null;
-        foreach (var (name, meta) in _encoder.OutputMetadata)
-        {
-            if (meta.ElementType == typeof(long))
-                lengthOutput = name;
-            else if (meta.ElementType == typeof(float))
-                projectionOutput = name;
-        }
-        if (lengthOutput == null || projectionOutput == null)
-            throw new InvalidDataException("энкодер GigaAM: не найдены выходы длины и проекций");
-        // Stored as length then projection, so encoded[0] holds lengths and encoded[1] holds
-        // projections when the decoder is fed.
-        _encoderOutputs = new[] { lengthOutput, projectionOutput };
+            string? lengthOutput = null;
+            string? projectionOutput = null;
+            foreach (var (name, meta) in _encoder.OutputMetadata)
+            {
+                if (meta.ElementType == typeof(long))
+                    lengthOutput = name;
+                else if (meta.ElementType == typeof(float))
+                    projectionOutput = name;
+            }
+            if (lengthOutput == null || projectionOutput == null)
+                throw new InvalidDataException("энкодер GigaAM: не найдены выходы длины и проекций");
+            // Stored as length then projection, so encoded[0] holds lengths and encoded[1] holds
+            // projections when the decoder is fed.
+            _encoderOutputs = new[] { lengthOutput, projectionOutput };
 
-        string? projectionInput = null;
-        string? lengthsInput = null;
-        foreach (var (name, meta) in _advance.InputMetadata)
-        {
-            if (meta.ElementType == typeof(long))
-                lengthsInput = name;
-            else if (meta.ElementType == typeof(float))
-                projectionInput = name;
+            string? projectionInput = null;
+            string? lengthsInput = null;
+            foreach (var (name, meta) in _advance.InputMetadata)
+            {
+                if (meta.ElementType == typeof(long))
+                    lengthsInput = name;
+                else if (meta.ElementType == typeof(float))
+                    projectionInput = name;
+            }
+            if (projectionInput == null || lengthsInput == null)
+                throw new InvalidDataException("декодер GigaAM: не найдены входы проекций и длин");
+            // Stored as projection then lengths, matching the swapped { encoded[1], encoded[0] } order
+            // used at run time.
+            _advanceInputs = new[] { projectionInput, lengthsInput };
+            // All decoder outputs are requested; TranscribeChunk reads token ids from the first one.
+            _advanceOutputs = _advance.OutputMetadata.Keys.ToArray();
         }
-        if (projectionInput == null || lengthsInput == null)
-            throw new InvalidDataException("декодер GigaAM: не найдены входы проекций и длин");
-        // Stored as projection then lengths, matching the swapped { encoded[1], encoded[0] } order
-        // used at run time.
-        _advanceInputs = new[] { projectionInput, lengthsInput };
-        // All decoder outputs are requested; TranscribeChunk reads token ids from the first one.
-        _advanceOutputs = _advance.OutputMetadata.Keys.ToArray();
+        catch
+        {
+            Dispose();
+            throw;
+        }
     }
 
     public string Transcribe(float[] samples, string language)

@@ -164,14 +164,17 @@ public sealed class SpeechEngine : IDisposable
         if (samples.Length == 0) return "";
         var model = ModelCatalog.ForLanguage(language);
         if (model == null) return "";
-        // Loading also refreshes the entry's UsedAt, so a model in use is the last to be evicted.
-        var recognizer = LoadModel(model, language);
-        if (recognizer == null) return "";
-        // This is the same lock the cache uses, so decodes never overlap and eviction cannot
-        // dispose this recognizer while it decodes.
+        // This is the same lock the cache uses, held from the load through the decode, so decodes
+        // never overlap and neither eviction nor Unload can dispose this recognizer before or
+        // while it decodes.
         lock (_gate)
+        {
+            // Loading also refreshes the entry's UsedAt, so a model in use is the last to be evicted.
+            var recognizer = LoadModel(model, language);
+            if (recognizer == null) return "";
             try { return recognizer.Transcribe(samples, language).Trim(); }
             catch (Exception ex) { Log.Write($"распознавание: ошибка: {ex.Message}"); return ""; }
+        }
     }
 
     public void Unload()
