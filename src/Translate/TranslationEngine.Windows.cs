@@ -112,34 +112,39 @@ public sealed class TranslationEngine : ITranslateService, IDisposable
         // A failed load is not cached, so the next call retries reading the files.
         if (_sessions.TryGetValue(dir, out Loaded? existing)) return existing;
         string name = Path.GetFileName(dir);
+        InferenceSession? encoder = null, decoder = null;
 
         try
         {
             DateTime t0 = DateTime.UtcNow;
             // Half the cores capped at 4 for intra-op work: 16 cores give 4 threads, 2 cores give
             // 1, 1 core still gives 1.
-            var options = new SessionOptions
+            using var options = new SessionOptions
             {
                 GraphOptimizationLevel = GraphOptimizationLevel.ORT_ENABLE_ALL,
                 InterOpNumThreads = 1,
                 IntraOpNumThreads = Math.Max(1, Math.Min(4, Environment.ProcessorCount / 2))
             };
 
+            encoder = new InferenceSession(Path.Combine(dir, "encoder.onnx"), options);
+            decoder = new InferenceSession(Path.Combine(dir, "decoder.onnx"), options);
             var loaded = new Loaded
             {
-                Encoder = new InferenceSession(Path.Combine(dir, "encoder.onnx"), options),
-                Decoder = new InferenceSession(Path.Combine(dir, "decoder.onnx"), options),
+                Encoder = encoder,
+                Decoder = decoder,
                 Tokenizer = MarianTokenizer.Load(Path.Combine(dir, "tokenizer.json"),
                                                  Path.Combine(dir, "generation_config.json"))
             };
             // Stored only after both sessions and the tokenizer load; a throw mid-way leaves no
-            // partial entry.
+            // partial entry, and the sessions already made are disposed below.
             _sessions[dir] = loaded;
             Log.Write($"перевод: модель {name} загружена за {(DateTime.UtcNow - t0).TotalMilliseconds:F0} мс");
             return loaded;
         }
         catch (Exception ex)
         {
+            encoder?.Dispose();
+            decoder?.Dispose();
             Log.Write($"перевод: модель {name} не загрузилась: {ex.Message}");
             return null;
         }
