@@ -51,10 +51,10 @@ public static class CapsFix
 
         // Only the second letter is lowered, so 'THe' becomes 'The', keeping the first capital and
         // the already-lowercase tail.
-        string fixed_ = first.ToString() + char.ToLowerInvariant(second) + word.Substring(2);
+        string corrected = first.ToString() + char.ToLowerInvariant(second) + word.Substring(2);
         // Dictionary sets are queried with the fully lowercased form, while the returned string
         // keeps its leading capital.
-        string lowerFix = fixed_.ToLowerInvariant();
+        string lowerFix = corrected.ToLowerInvariant();
 
         LayoutData data = LayoutData.Shared;
 
@@ -62,7 +62,7 @@ public static class CapsFix
         // own. Catches most clean cases like 'PRivet' → 'Privet'.
         if (data.WordsRu.Contains(lowerFix) || data.WordsEn.Contains(lowerFix) ||
             ExtraWords.RuExtra.Contains(lowerFix))
-            return fixed_;
+            return corrected;
 
         // Loose path for Russian only — accept colloquial words that the user
         // has typically been typing under unstable caps tracking. Pattern:
@@ -74,9 +74,9 @@ public static class CapsFix
         // entirely Russian-letter; English prefixes don't appear in slips.
         if (!isRu) return null;
         // Reached only for Russian words that missed every dictionary, and the returned text is
-        // still fixed_, not the lowercase form used for scoring.
+        // still corrected, not the lowercase form used for scoring.
         if (!LooksLikeColloquialRu(lowerFix, data)) return null;
-        return fixed_;
+        return corrected;
     }
 
     /// <summary>
@@ -93,7 +93,7 @@ public static class CapsFix
         "buy", "add", "ask", "try", "sit",
     };
 
-    // Extra letter combinations beyond M4Abbr that look like Russian
+    // Extra letter combinations beyond ExceptionStore.DefaultAbbreviations that look like Russian
     // colloquial abbreviations. The user has muscle memory for these as
     // standalone tokens, so caps slips on adjacent letters deserve the same
     // forgiveness.

@@ -12,7 +12,7 @@ namespace Tyrypyry.Core;
 
 public static class ForegroundApp
 {
-    // MARK: - Foreground app (drives per-app exceptions; cached, the normaliser queries exe per attempt)
+    // MARK: - Foreground app (drives per-app exceptions; cached, the Engine queries exe per attempt)
 
     static string _cachedPath = "";
     static nint _cachedWindow;

@@ -1,6 +1,6 @@
 namespace Tyrypyry.Core;
 
-/// <summary>Mirrors the protocol used by <see cref="KeyboardMonitor"/>; the SettingsWindow
+/// <summary>Mirrors the protocol used by <see cref="KeyboardHook"/>; the SettingsWindow
 /// hotkey recorder also uses it to suspend the live monitor while the user is
 /// capturing a new shortcut.</summary>
 public interface IKeyEventHandler

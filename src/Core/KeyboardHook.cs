@@ -19,10 +19,10 @@ namespace Tyrypyry.Core;
 /// <summary>
 /// Хук клавиатуры + отдельный воркер-поток.
 ///
-/// Логика композитора исполняется НЕ в колбэке хука. Колбэк только
+/// Логика Engine исполняется НЕ в колбэке хука. Колбэк только
 /// классифицирует событие и кладёт его обработку в очередь воркера.
 ///
-/// Свой код при досылке помечен ExtraInfo и возвращается без анализа.
+/// Свой код при досылке помечен dwExtraInfo и возвращается без анализа.
 /// </summary>
 public sealed class KeyboardHook : IDisposable
 {
@@ -259,7 +259,7 @@ public sealed class KeyboardHook : IDisposable
                 {
                     wVk = 0,
                     wScan = (ushort)k.Scan,
-                    dwFlags = 0x4u | up,          // KEYEVENTF_UNICODE
+                    dwFlags = Win32.KEYEVENTF_UNICODE | up,
                 };
             }
             else
@@ -303,16 +303,16 @@ public sealed class KeyboardHook : IDisposable
         if (_hook != IntPtr.Zero) return true;
         _proc = HookCallback;
         _mouseProc = MouseCallback; // делегаты держатся полями, чтобы их не собрал GC
-        IntPtr mod = Win32.GetModuleHandle(null);
+        IntPtr module = Win32.GetModuleHandle(null);
         // Thread id 0 makes the hook global; low-level hook callbacks run on the thread that
         // installed them, which must keep pumping messages.
-        _hook = Win32.SetWindowsHookEx(Win32.WH_KEYBOARD_LL, _proc, mod, 0);
+        _hook = Win32.SetWindowsHookEx(Win32.WH_KEYBOARD_LL, _proc, module, 0);
         if (_hook == IntPtr.Zero)
         {
             Log.Write("хук клавиатуры не установлен");
             return false;
         }
-        _mouseHook = Win32.SetWindowsHookEx(Win32.WH_MOUSE_LL, _mouseProc, mod, 0);
+        _mouseHook = Win32.SetWindowsHookEx(Win32.WH_MOUSE_LL, _mouseProc, module, 0);
         Log.Write("хук клавиатуры установлен");
         return true;
     }
@@ -395,9 +395,9 @@ public sealed class KeyboardHook : IDisposable
                 heldKey = true;
                 // Keep only the extended-key bit and add 0x80 for key-up; Replay turns these back
                 // into SendInput flags.
-                uint hf = info.flags & 0x01u;
-                if (isUp) hf |= 0x80;
-                _held.Add(new HeldKey(info.vkCode, info.scanCode, hf));
+                uint heldFlags = info.flags & 0x01u;
+                if (isUp) heldFlags |= 0x80;
+                _held.Add(new HeldKey(info.vkCode, info.scanCode, heldFlags));
                 // Elapsed ms is the tick difference times 1000 over Frequency: with Frequency
                 // 10,000,000, a difference of 16,000,000 ticks is 1600 ms, over the limit.
                 if (!_holdFlushing &&
@@ -408,7 +408,7 @@ public sealed class KeyboardHook : IDisposable
                     holdFlush = true;
                 }
             }
-            else if (!isUp && Vk.MaskOf(vk) == 0) seq = ++_passSeq;
+            else if (!isUp && Vk.MaskOf(vk) == ModMask.None) seq = ++_passSeq;
         }
         finally
         {
@@ -435,7 +435,7 @@ public sealed class KeyboardHook : IDisposable
         // When the setting is on, key-down 0x48 while GetAsyncKeyState reports 0x5B or 0x5C down
         // (high bit 0x8000) is swallowed before any other handling.
         if (vk == 0x48 && !isUp && AppSettings.Shared.WindowsVoiceTypingDisabled &&
-            ((Win32.GetAsyncKeyState(0x5B) | Win32.GetAsyncKeyState(0x5C)) & 0x8000) != 0)
+            ((Win32.GetAsyncKeyState(Vk.LWIN) | Win32.GetAsyncKeyState(Vk.RWIN)) & 0x8000) != 0)
         {
             // The key already has its number, so the host still learns it.
             _queue.Add(() => _handler.NoteSeq(seq));
@@ -466,7 +466,7 @@ public sealed class KeyboardHook : IDisposable
         var s = AppSettings.Shared;
 
         // ---- модификаторы ------------------------------------------
-        if (Vk.MaskOf(vk) != 0)
+        if (Vk.MaskOf(vk) != ModMask.None)
         {
             // Autorepeats of a held modifier fail the Add and return before any hotkey logic;
             // modifier events are never swallowed.

@@ -73,7 +73,7 @@ public static class Win32
     public const int HC_ACTION = 0;
     public const int WM_KEYUP = 0x0101, WM_SYSKEYUP = 0x0105;
     public const int WM_LBUTTONDOWN = 0x0201, WM_RBUTTONDOWN = 0x0204, WM_MBUTTONDOWN = 0x0207;
-    public const int RBUTTONUP = 0x0205;
+    public const int WM_RBUTTONUP = 0x0205;
     public const int TokenElevation = 20;
 
     public const uint INPUT_MOUSE = 0, INPUT_KEYBOARD = 1;
@@ -147,7 +147,7 @@ public static class Win32
     {
         var state = new byte[256];
         GetKeyboardState(state);
-        foreach (int vk in new[] { 0x10, 0x11, 0x12, 0xA0, 0xA1, 0xA2, 0xA3, 0xA4, 0xA5 })
+        foreach (int vk in new[] { Vk.SHIFT, Vk.CONTROL, Vk.MENU, Vk.LSHIFT, Vk.RSHIFT, Vk.LCONTROL, Vk.RCONTROL, Vk.LMENU, Vk.RMENU })
             state[vk] = (GetAsyncKeyState(vk) & 0x8000) != 0 ? (byte)0x80 : (byte)0;
         return state;
     }

@@ -53,7 +53,7 @@ public static class WordExceptionHook
     {
         // Only HC_ACTION (0) may be handled; negative codes must go straight to CallNextHookEx.
         // Acting on button-up lets the press reach the target normally.
-        if (nCode == 0 && (int)wParam == Win32.RBUTTONUP && ShouldHandle())
+        if (nCode == Win32.HC_ACTION && (int)wParam == Win32.WM_RBUTTONUP && ShouldHandle())
         {
             var info = Marshal.PtrToStructure<Win32.MSLLHOOKSTRUCT>(lParam);
             // Resolve the word on a pool thread, not here on the hook thread: UI Automation is
@@ -68,9 +68,8 @@ public static class WordExceptionHook
                 {
                     if (TryDetectWord(info.pt, out string? word, out Point screenPoint))
                     {
-                        string w = word!;
                         Application.Current?.Dispatcher.BeginInvoke(() =>
-                            ExceptionPopup.Show(w, screenPoint));
+                            ExceptionPopup.Show(word!, screenPoint));
                     }
                     else ReleaseAgain();
                 });
