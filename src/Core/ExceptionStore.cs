@@ -16,7 +16,7 @@ using System.Threading.Tasks;
 namespace Tyrypyry.Core;
 
 /// <summary>
-/// Exception stores — with a file backend instead of UserDefaults. Everything the user curates
+/// Exception stores — with a file backend instead of Defaults. Everything the user curates
 /// by hand lives in human-readable txt files that survive reinstall and are fine to share:
 ///   ignored-words.txt       – never touch
 ///   force-swap-words.txt    – convert a Cyrillic word that looks correct
@@ -102,7 +102,7 @@ public sealed class ExceptionStore
             _d.Set("didSeedAbbreviations", true);
         }
 
-        // Per-app mode overrides: exe name → "auto" | "ext" | "never".
+        // Per-app mode overrides: exe name → "off" | "soft".
         var modes = _d.GetStringDict(AppModesKey);
         // Keys are compared case-insensitively, so "Code.exe" and "code.exe" share one mode.
         _appModes = new Dictionary<string, string>(modes, StringComparer.OrdinalIgnoreCase);
@@ -123,7 +123,7 @@ public sealed class ExceptionStore
         WatchFiles();
     }
 
-    /// <summary>File backend if it exists; otherwise one-time migration from UserDefaults.</summary>
+    /// <summary>File backend if it exists; otherwise one-time migration from Defaults.</summary>
     IEnumerable<string> LoadWords(string file, string legacyKey)
     {
         // With no file yet, the array stored under the old settings key is used. The constructor
@@ -318,7 +318,7 @@ public sealed class ExceptionStore
     /// </summary>
     public void RemoveAbbreviation(string word) { lock (_gate) _abbr.Remove(word.ToLowerInvariant()); Save(); }
 
-    /// <summary>Per-app mode: "" = follow global, "ext", "never", "auto".</summary>
+    /// <summary>Per-app mode: "" = follow global, "off", "soft".</summary>
     public string AppMode(string exeName)
     {
         if (string.IsNullOrEmpty(exeName)) return "";

@@ -83,6 +83,6 @@ public static class ForegroundApp
         finally { Win32.CloseHandle(proc); }
     }
 
-    /// <summary>Per-app mode for the frontmost app: "ext", "never", "auto", "" (follow global).</summary>
+    /// <summary>Per-app mode for the frontmost app: "off", "soft", "" (follow global).</summary>
     public static string FrontmostAppMode() => ExceptionStore.Shared.AppMode(ExeName());
 }

@@ -4,7 +4,7 @@ namespace Tyrypyry.Core;
 
 /// <summary>
 /// Cross-platform contract of the local translator (Windows implementation
-/// wraps the MSVC-free NllbTranslator facade). Returns "" when models aren't
+/// is TranslationEngine). Returns "" when models aren't
 /// installed — callers fall back to the layout path.
 /// </summary>
 public interface ITranslateService

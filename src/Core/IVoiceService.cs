@@ -2,7 +2,7 @@ namespace Tyrypyry.Core;
 
 /// <summary>
 /// Cross-platform contract of hold‑to‑talk dictation (Windows implementation
-/// wraps VoiceDictationService). Begin/End/Cancel are push‑to‑talk lifecycle;
+/// is VoiceController). Begin/End/Cancel are push‑to‑talk lifecycle;
 /// IsRecording is true only while the user holds the hotkey (past the press
 /// delay) — taps never flip it, so text typed just before a tap is never lost.
 /// </summary>

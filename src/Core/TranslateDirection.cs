@@ -4,6 +4,6 @@ namespace Tyrypyry.Core;
 public static class TranslateDirection
 {
     /// <summary>Pure logic for the picker: Cyrillic → English, otherwise English → Cyrillic.</summary>
-    public static (string TransFrom, string TransTo) Of(string text) =>
+    public static (string From, string To) Of(string text) =>
         StringLayoutExtensions.HasCyrillic(text) ? ("ru", "en") : ("en", "ru");
 }

@@ -46,7 +46,7 @@ public sealed class UndoLearner
     /// Words on their way to the learned list: the word, its undos so far, and the undos it needs
     /// in all (learn.pendingItem «{0}» — undos {1} of {2}).
     /// </summary>
-    public List<(string From, int SpaceCount, int Remaining)> Pending()
+    public List<(string Word, int Count, int Needed)> Pending()
     {
         lock (_gate) return _counts.Select(p => (p.Key, p.Value, Needed)).ToList();
     }

@@ -468,13 +468,13 @@ public sealed class SettingsWindow : Window
         Add(WordListRow(WordListKind.Learned, ExceptionStore.Shared.Learned.Count));
         // Each pending entry carries the source word and two counts, which are put into the
         // localized pendingItem template. All entries are joined on one hint line.
-        List<(string From, int SpaceCount, int Remaining)> pending = UndoLearner.Shared.Pending();
+        List<(string Word, int Count, int Needed)> pending = UndoLearner.Shared.Pending();
         if (pending.Count > 0)
         {
             Gap(6);
             Add(Hint(L10n.T("learn.pending") + "  " +
                 string.Join(";  ", pending.Select(p => string.Format(L10n.T("learn.pendingItem"),
-                    p.From, p.SpaceCount, p.Remaining)))));
+                    p.Word, p.Count, p.Needed)))));
         }
         Gap(6);
         // Clearing the learned list rebuilds the page so the counter and pending line update.

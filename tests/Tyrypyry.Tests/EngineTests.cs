@@ -187,10 +187,10 @@ public sealed class EngineTests
                 if (byBackspace) Type("\b\b\b\b\b\b\bghbdtn ");
                 else _h.Hotkey(_e);
                 Assert.Equal("ghbdtn ", _h.Text.ToString());
-                if (i < 3) Assert.Contains(("ghbdtn", i, 3), UndoLearner.Shared.Pending());
+                if (i < UndoLearner.Needed) Assert.Contains(("ghbdtn", i, UndoLearner.Needed), UndoLearner.Shared.Pending());
             }
             Assert.True(ExceptionStore.Shared.IsLearned("ghbdtn"));
-            Assert.DoesNotContain(UndoLearner.Shared.Pending(), p => p.From == "ghbdtn");
+            Assert.DoesNotContain(UndoLearner.Shared.Pending(), p => p.Word == "ghbdtn");
             Assert.Contains(_h.Calls, c => c.StartsWith("banner ") && c.Contains("ghbdtn"));
             Assert.Equal("ghbdtn ghbdtn ", Type("ghbdtn "));
         }
