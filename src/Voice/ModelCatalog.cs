@@ -258,8 +258,8 @@ public static class ModelCatalog
         // for GigaAmMulti and Parakeet, 2 for GigaAmV4 and 1 for the Russian-only models.
         if (language is "" or "auto")
         {
-            var alive = Active();
-            if (alive.IsInstalled() && Reach(alive) > 1) return alive;
+            var activeModel = Active();
+            if (activeModel.IsInstalled() && Reach(activeModel) > 1) return activeModel;
             var general = All.Where(m => m.IsInstalled() && Reach(m) > 1).MaxBy(Reach);
             if (general is not null) return general;
             // Returns null when nothing is installed.

@@ -123,7 +123,7 @@ public sealed class SpeechEngine : IDisposable
     private static SherpaOnnx.OfflineRecognizerConfig BuildConfig(SpeechModel model, string language)
     {
         var c = new SherpaOnnx.OfflineRecognizerConfig();
-        c.FeatConfig.SampleRate = 16000;
+        c.FeatConfig.SampleRate = GigaAmRecognizer.SampleRate;
         c.FeatConfig.FeatureDim = 80;
         c.DecodingMethod = "greedy_search";
         c.ModelConfig.NumThreads = Threads;
@@ -145,11 +145,11 @@ public sealed class SpeechEngine : IDisposable
         {
             // Example: "whisper-small" gives "small", so the files are small-tokens.txt,
             // small-encoder.int8.onnx and small-decoder.int8.onnx.
-            var name = model.Id.Replace("whisper-", ""); // medium-ru, small, tiny
+            var name = model.Id.Replace("whisper-", ""); // base, small, medium, turbo
             c.ModelConfig.Tokens = model.FilePath($"{name}-tokens.txt");
             c.ModelConfig.Whisper.Encoder = model.FilePath($"{name}-encoder.int8.onnx");
             c.ModelConfig.Whisper.Decoder = model.FilePath($"{name}-decoder.int8.onnx");
-            // Пустой язык → авторазпознавание самим Whisper (мультиязычные small/tiny)
+            // Пустой язык → авторазпознавание самим Whisper (мультиязычные base/small/medium/turbo)
             c.ModelConfig.Whisper.Language = language is "ru" or "en" or "es" or "pt" ? language : "";
             // Текст на языке оригинала, без перевода на английский
             c.ModelConfig.Whisper.Task = "transcribe";
@@ -213,7 +213,7 @@ public sealed class SpeechEngine : IDisposable
             // A new stream for each chunk, disposed after decoding, so no audio carries over
             // between chunks; the 16000 rate matches FeatConfig.SampleRate.
             using var stream = recognizer.CreateStream();
-            stream.AcceptWaveform(16000, samples);
+            stream.AcceptWaveform(GigaAmRecognizer.SampleRate, samples);
             recognizer.Decode(stream);
             return stream.Result.Text ?? "";
         }

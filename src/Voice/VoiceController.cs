@@ -167,7 +167,7 @@ public sealed class VoiceController : IVoiceService
     internal void Finish(float[] samples, string language)
     {
         string text = SpeechEngine.Shared.Transcribe(samples, language);
-        Log.Write($"диктовка: {samples.Length / 16000.0:F1} с, язык {language}, {text.Length} симв.");
+        Log.Write($"диктовка: {samples.Length / (double)GigaAmRecognizer.SampleRate:F1} с, язык {language}, {text.Length} симв.");
         if (text.Length == 0) return;
         void Type()
         {

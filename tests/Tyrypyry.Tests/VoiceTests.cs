@@ -22,7 +22,7 @@ public class VoiceTests : IDisposable
     private static readonly float[] Quiet = Tone(1, 0.05f), Loud = Tone(1, 0.8f);
 
     private static float[] Tone(double seconds, float amplitude) =>
-        Enumerable.Range(0, (int)(seconds * 16000)).Select(i => amplitude * MathF.Sin(i * 0.4f)).ToArray();
+        Enumerable.Range(0, (int)(seconds * GigaAmRecognizer.SampleRate)).Select(i => amplitude * MathF.Sin(i * 0.4f)).ToArray();
 
     /// <summary>Puts the model's four files in its folder; pieces 1 and 2 are the quiet and loud words.</summary>
     private static void Install(SpeechModel m, string quietWord, string loudWord)
@@ -35,7 +35,7 @@ public class VoiceTests : IDisposable
             [new("enc_len", OnnxWriter.Int64, "1"), new("enc", OnnxWriter.Float, "1", "1", "n")]));
         File.WriteAllBytes(m.FilePath(p + "_advance.onnx"), OnnxWriter.Model(
             [new("ReduceMax", ["enc"], ["m"]), new("Greater", ["m", "t1"], ["g1"]), new("Greater", ["m", "t2"], ["g2"]),
-             new("Cast", ["g1"], ["c1"], ("to", 7L)), new("Cast", ["g2"], ["c2"], ("to", 7L)), new("Add", ["c1", "c2"], ["ids"])],
+             new("Cast", ["g1"], ["c1"], ("to", OnnxWriter.Int64)), new("Cast", ["g2"], ["c2"], ("to", OnnxWriter.Int64)), new("Add", ["c1", "c2"], ["ids"])],
             [new("enc", OnnxWriter.Float, "1", "1", "n"), new("enc_len", OnnxWriter.Int64, "1")],
             [new("ids", OnnxWriter.Int64, "1", "1", "1")],
             [OnnxWriter.Tensor.Of("t1", [1], -10f), OnnxWriter.Tensor.Of("t2", [1], 0f)]));
@@ -69,7 +69,7 @@ public class VoiceTests : IDisposable
         Assert.Equal("Да", SpeechEngine.Shared.Transcribe(Quiet, "ru"));
         // 30 s: quiet tone, silence from 10 s, a loud second at the end. Unsplit, the loud frame
         // would win alone; split in the silence, each part gives its own word.
-        float[] longOne = [.. Tone(10, 0.05f), .. new float[19 * 16000], .. Loud];
+        float[] longOne = [.. Tone(10, 0.05f), .. new float[19 * GigaAmRecognizer.SampleRate], .. Loud];
         Assert.Equal("Да нет", SpeechEngine.Shared.Transcribe(longOne, "ru"));
     }
 
