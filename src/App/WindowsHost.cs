@@ -176,8 +176,8 @@ public sealed class WindowsHost : IEngineHost
     /// <summary>The modifier keys of the mask, pressed in the order Ctrl, Alt, Shift, Win and released in reverse.</summary>
     private static void Modifiers(List<Win32.INPUT> inputs, ModMask mods, bool up)
     {
-        int[] keys = new[] { (ModMask.Ctrl, Vk.CONTROL), (ModMask.Alt, Vk.MENU), (ModMask.Shift, Vk.SHIFT), (ModMask.Win, Vk.LWIN) }
-            .Where(m => mods.HasFlag(m.Item1)).Select(m => m.Item2).ToArray();
+        int[] keys = new (ModMask Mask, int Key)[] { (ModMask.Ctrl, Vk.CONTROL), (ModMask.Alt, Vk.MENU), (ModMask.Shift, Vk.SHIFT), (ModMask.Win, Vk.LWIN) }
+            .Where(m => mods.HasFlag(m.Mask)).Select(m => m.Key).ToArray();
         if (up) Array.Reverse(keys);
         foreach (int vk in keys) inputs.Add(Input(vk, 0, Flags(vk) | (up ? Win32.KEYEVENTF_KEYUP : 0u)));
     }

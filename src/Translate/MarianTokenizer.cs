@@ -10,7 +10,7 @@ namespace Tyrypyry.Translate;
 /// <summary>
 /// Minimal SentencePiece unigram tokenizer for one Marian-style model, just enough for greedy
 /// translation: EOS-terminated wordpieces in, wordpieces out, nothing else. Loads the
-/// HuggingFace-style `marian_tokenizer.json`
+/// HuggingFace-style `tokenizer.json`
 /// (`{"model":{"type":"Unigram","vocab":[[piece, log_prob], ...],"unk_id":1}}`) and
 /// `generation_config.json` (`eos_token_id`/`pad_token_id`/`decoder_start_token_id`).
 ///
@@ -54,7 +54,7 @@ public sealed class MarianTokenizer
     }
 
     /// <summary>
-    /// Loads `marian_tokenizer.json` (vocab + unk_id) and `generation_config.json`
+    /// Loads `tokenizer.json` (vocab + unk_id) and `generation_config.json`
     /// (eos/pad/decoder_start ids).
     /// </summary>
     public static MarianTokenizer Load(string tokenizerJsonPath, string generationConfigPath)
@@ -115,7 +115,7 @@ public sealed class MarianTokenizer
         foreach (string word in text.Split((char[]?)null, StringSplitOptions.RemoveEmptyEntries))
         {
             // Each word gets its own marker, so an input of "a  b" encodes the same as "a b".
-            EncodePiece("\u2581" + word, output);
+            EncodePiece(Meta + word, output);
         }
         // Whitespace-only or empty text still yields a single EOS id.
         output.Add(EosId);

@@ -23,23 +23,23 @@ public class TranslateTests
 
     private static Dictionary<string, byte[]> MakeModel(int[] translation)
     {
-        int v = Vocab.Length;
-        var table = new float[v * v];
-        for (int i = 0; i < v; i++) table[i * v + translation[i]] = 1;
-        string V = v.ToString();
+        int vocabSize = Vocab.Length;
+        var table = new float[vocabSize * vocabSize];
+        for (int i = 0; i < vocabSize; i++) table[i * vocabSize + translation[i]] = 1;
+        string vocabDim = vocabSize.ToString();
         return new()
         {
             ["encoder.onnx"] = OnnxWriter.Model(
                 [new("Gather", ["table", "input_ids"], ["last_hidden_state"])],
                 [new("input_ids", OnnxWriter.Int64, "1", "n"), new("attention_mask", OnnxWriter.Int64, "1", "n")],
-                [new("last_hidden_state", OnnxWriter.Float, "1", "n", V)],
-                [OnnxWriter.Tensor.Of("table", [v, v], table)]),
+                [new("last_hidden_state", OnnxWriter.Float, "1", "n", vocabDim)],
+                [OnnxWriter.Tensor.Of("table", [vocabSize, vocabSize], table)]),
             ["decoder.onnx"] = OnnxWriter.Model(
                 [new("Shape", ["input_ids"], ["len"], ("start", 1L)),
                  new("Slice", ["encoder_hidden_states", "zero", "len", "one"], ["logits"])],
-                [new("input_ids", OnnxWriter.Int64, "1", "m"), new("encoder_hidden_states", OnnxWriter.Float, "1", "n", V),
+                [new("input_ids", OnnxWriter.Int64, "1", "m"), new("encoder_hidden_states", OnnxWriter.Float, "1", "n", vocabDim),
                  new("encoder_attention_mask", OnnxWriter.Int64, "1", "n")],
-                [new("logits", OnnxWriter.Float, "1", "m", V)],
+                [new("logits", OnnxWriter.Float, "1", "m", vocabDim)],
                 [OnnxWriter.Tensor.Of("zero", [1], 0L), OnnxWriter.Tensor.Of("one", [1], 1L)]),
             ["tokenizer.json"] = JsonSerializer.SerializeToUtf8Bytes(
                 new { model = new { type = "Unigram", unk_id = 1, vocab = Vocab.Select(t => new object[] { t, -1.0 }) } }),
