@@ -199,21 +199,21 @@ public sealed class SettingsWindow : Window
     /// Posted to the window's dispatcher so the work runs on the UI thread whatever thread raised
     /// the event. The General page is rebuilt so its theme picker shows the new mode.
     /// </summary>
-    private void OnThemeChanged() => Dispatcher.BeginInvoke(new System.Action(() =>
+    private void OnThemeChanged() => Dispatcher.BeginInvoke(() =>
     {
         UpdateThemeFooter();
         if (_current == SettingsSection.General) Show(SettingsSection.General);
-    }));
+    });
 
     /// <summary>
     /// Refreshes only the counter labels collected by WordListRow, using the localized count
     /// format. No page is rebuilt, so an open list keeps its scroll position.
     /// </summary>
-    private void OnListsChanged() => Dispatcher.BeginInvoke(new System.Action(() =>
+    private void OnListsChanged() => Dispatcher.BeginInvoke(() =>
     {
         foreach (var (kind, label) in _listCounters)
             label.Text = string.Format(L10n.T("list.count"), ListCount(kind));
-    }));
+    });
 
     /// <summary>
     /// Any kind not matched explicitly falls through to the learned list.
@@ -271,7 +271,7 @@ public sealed class SettingsWindow : Window
     /// Deferred through the dispatcher, so a caller in the middle of its own work does not have the
     /// page torn down under it.
     /// </summary>
-    public void ReloadCurrentSection() => Dispatcher.BeginInvoke(new System.Action(() => Show(_current)));
+    public void ReloadCurrentSection() => Dispatcher.BeginInvoke(() => Show(_current));
 
     /// <summary>
     /// Order matters: it sets the sidebar order, and Show uses the position of a section in this
@@ -892,7 +892,7 @@ public sealed class SettingsWindow : Window
         Add(Hint(L10n.T("winvoice.hint")));
 
         ComboBox retention = new() { Style = (Style)FindResource("Picker"), MinWidth = 160, Width = 160 };
-        (int, string)[] retOptions =
+        (int Minutes, string Label)[] retOptions =
         {
             (60, L10n.T("voice.ret60")),
             (480, L10n.T("voice.ret480")),
@@ -903,11 +903,11 @@ public sealed class SettingsWindow : Window
         };
         foreach ((_, string text) in retOptions) retention.Items.Add(text);
         // A stored value not among the options selects the first entry.
-        retention.SelectedIndex = Math.Max(0, Array.FindIndex(retOptions, o => o.Item1 == _s.VoiceHistoryMinutes));
+        retention.SelectedIndex = Math.Max(0, Array.FindIndex(retOptions, o => o.Minutes == _s.VoiceHistoryMinutes));
         retention.SelectionChanged += (_, _) =>
         {
             if (retention.SelectedIndex < 0) return;
-            _s.VoiceHistoryMinutes = retOptions[retention.SelectedIndex].Item1;
+            _s.VoiceHistoryMinutes = retOptions[retention.SelectedIndex].Minutes;
             // Retention is applied immediately, so history older than the new limit is handled
             // without waiting for the next entry.
             Voice.VoiceHistory.Shared.ApplyRetention();
@@ -1032,14 +1032,12 @@ public sealed class SettingsWindow : Window
             var assigned = new HashSet<string>(Voice.ModelCatalog.AssignedLanguages(model), StringComparer.Ordinal);
             foreach (string language in Voice.ModelCatalog.Languages)
             {
-                // A copy per iteration, so each check box's lambda holds its own language.
-                string captured = language;
-                CheckBox check = Check(L10n.LangTitle(captured), assigned.Contains(captured), on =>
+                CheckBox check = Check(L10n.LangTitle(language), assigned.Contains(language), on =>
                 {
-                    if (on) assigned.Add(captured); else assigned.Remove(captured);
+                    if (on) assigned.Add(language); else assigned.Remove(language);
                     _s.SetModelLanguages(model.Id, assigned);
                 });
-                check.IsEnabled = Voice.ModelCatalog.CanSpeak(model, captured);
+                check.IsEnabled = Voice.ModelCatalog.CanSpeak(model, language);
                 langs.Children.Add(check);
             }
             texts.Children.Add(langs);
@@ -1586,8 +1584,7 @@ public sealed class SettingsWindow : Window
                     VerticalAlignment = VerticalAlignment.Center
                 };
                 Button del = new() { Style = (Style)FindResource("IconButton"), Margin = new Thickness(5, 0, 0, 0) };
-                string captured = word;
-                del.Click += (_, _) => onDelete(captured);
+                del.Click += (_, _) => onDelete(word);
                 StackPanel inner = new() { Orientation = System.Windows.Controls.Orientation.Horizontal };
                 inner.Children.Add(label);
                 inner.Children.Add(del);

@@ -80,7 +80,7 @@ public sealed class SnippetsEditor : StackPanel
         _grid.CellStyle = (Style)FindResource("GridCell");
         _grid.RowStyle = (Style)FindResource("GridRow");
         // Persist on edits.
-        _grid.CellEditEnding += (_, _) => Dispatcher.BeginInvoke(new Action(Save));
+        _grid.CellEditEnding += (_, _) => Dispatcher.BeginInvoke(Save);
         // Covers adding and deleting rows. A freshly added blank row is skipped by Save, so it is
         // not stored until both fields have text.
         _items.CollectionChanged += (_, _) => Save();
@@ -127,11 +127,11 @@ public sealed class SnippetsEditor : StackPanel
         {
             // Trims both fields before storing, so "  hi " is stored as "hi". A row with either
             // field empty after trimming is left out.
-            var t = item.Trigger.Trim();
-            var e = item.Expansion.Trim();
-            if (t.Length == 0 || e.Length == 0)
+            var trigger = item.Trigger.Trim();
+            var expansion = item.Expansion.Trim();
+            if (trigger.Length == 0 || expansion.Length == 0)
                 continue;
-            dict[t] = e;
+            dict[trigger] = expansion;
         }
         SnippetStore.Shared.SetAll(dict);
     }

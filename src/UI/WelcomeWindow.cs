@@ -35,7 +35,7 @@ public sealed class WelcomeWindow : Window
 
         Section(L10n.T("wel.canTitle"));
         Add(Card(new[] { "wel.can1", "wel.can2", "wel.can3", "wel.can4" }
-            .Select(k => (FrameworkElement)Padded(new TextBlock { Text = "•  " + L10n.T(k), Style = Find("RowTitleText") })).ToArray()));
+            .Select(k => Padded(new TextBlock { Text = "•  " + L10n.T(k), Style = Find("RowTitleText") })).ToArray()));
 
         Section(L10n.T("wel.keysTitle"));
         Add(Card(Row(L10n.T("wel.key1short"), null, new HotkeyPicker(HotkeyPicker.Kind.Voice)),
